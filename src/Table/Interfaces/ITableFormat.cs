@@ -1,0 +1,13 @@
+using CalvaTo.FileParsers.Interfaces;
+using System.Collections.Generic;
+
+namespace CalvaTo.FileParsers.Table.Interfaces
+{
+    /// <summary>
+    /// A parsed format exposed as a list of table pages.
+    /// </summary>
+    public interface ITableFormat<TTablePage> : IFormat where TTablePage : ITablePage
+    {
+        List<TTablePage> TablePages { get; }
+    }
+}
