@@ -21,10 +21,10 @@ namespace CalvaTo.FileParsers.Common
                 formFile.OpenReadStream().CopyTo(ms);
                 fd.Buffer = ms.ToArray();
             }
-            Format? format = FileTools.ContentTypeToFileFormat(formFile.ContentType);
+            Enums.Format? format = FileTools.ContentTypeToFileFormat(formFile.ContentType);
             if (!format.HasValue)
                 format = FileTools.FileNameToFileFormat(formFile.FileName);
-            else if (format == Format.XLS)
+            else if (format == Enums.Format.XLS)
             {
                 var trueFormat = FileTools.FileNameToFileFormat(formFile.FileName);
                 if (trueFormat.HasValue && trueFormat != format)

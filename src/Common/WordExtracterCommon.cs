@@ -23,20 +23,16 @@ namespace CalvaTo.FileParsers.Common
             foreach (Match match in m.Cast<Match>())
             {
                 string word = null;
-                // Whitespace is dropped as a separator. Before the first kept symbol start stays
-                // 0, so leading whitespace is skipped and later text is cut from position 0.
+                // Whitespace is dropped as a separator.
                 if (string.IsNullOrWhiteSpace(match.Value))
                 {
-                    if (start != 0)
+                    if (match.Index - start != 0)
                     {
-                        if (match.Index - start != 0)
-                        {
-                            word = text.Substring(start, match.Index - start);
-                            result.Add(word);
-                        }
-
-                        start = match.Index + match.Length;
+                        word = text.Substring(start, match.Index - start);
+                        result.Add(word);
                     }
+
+                    start = match.Index + match.Length;
                 }
                 else
                 {
@@ -50,8 +46,10 @@ namespace CalvaTo.FileParsers.Common
                     start = match.Index + match.Length;
                 }
             }
-            // Text after the last match is never added. Example: for "ab,cd" the result is "ab"
-            // and "," only.
+            // Text after the last match is the last word. Example: for "ab,cd" the result is "ab",
+            // "," and "cd".
+            if (start < text.Length)
+                result.Add(text.Substring(start));
             return result;
         }
 

@@ -1,10 +1,12 @@
 using CalvaTo.FileParsers.Enums;
 using CalvaTo.FileParsers.Table.Formats;
-using CalvaTo.FileParsers.Table.Interfaces;
+using CalvaTo.FileParsers.Interfaces;
 using System.Data;
 
 namespace CalvaTo.FileParsers.Table
 {
+    using Format = CalvaTo.FileParsers.Enums.Format;
+
     /// <summary>
     /// Selects a reader by file format and converts raw file bytes into a DataTable.
     /// </summary>
@@ -35,7 +37,7 @@ namespace CalvaTo.FileParsers.Table
             switch (format)
             {
                 case Format.CSV:
-                    _data = CSV.BufferToDataTable(buffer);
+                    _data = CSV.BufferToDataTable(buffer, System.Globalization.CultureInfo.CurrentCulture, System.Text.Encoding.UTF8);
                     break;
 
                 case Format.XLS:

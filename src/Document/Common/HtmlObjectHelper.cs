@@ -271,7 +271,7 @@ namespace CalvaTo.FileParsers.Document.Common
                     int ht = (int)headerType;
                     for (int i = 0; i < lastHeaders.Count; --i, i++)
                     {
-                        if ((int)lastHeaders[i].Item2 > ht)
+                        if ((int)lastHeaders[i].Item2 < ht)
                             break;
                         lastHeaders.RemoveAt(0);
                     }
@@ -326,11 +326,10 @@ namespace CalvaTo.FileParsers.Document.Common
                 var ol = element as IHtmlOrderedListElement;
                 return obj.ExtractList(ol, lastHeaders);
             }
-            else if (element is IHtmlDivElement)
+            else if (element is IHtmlDivElement || element is IHtmlBodyElement)
             {
-                var d = element as IHtmlDivElement;
                 List<IDocumentElement> result = new List<IDocumentElement>();
-                foreach (var child in d.Children)
+                foreach (var child in element.Children)
                 {
                     var newList = obj.ExtractFromElement(child, lastHeaders);
                     if (newList?.Count > 0)
@@ -344,8 +343,6 @@ namespace CalvaTo.FileParsers.Document.Common
                 if (TryGetImageData(i, out var fileData))
                 {
                     var image = new DocumentImage(fileData);
-                    obj.Images.Add(image);
-                    obj.Elements.Add(image);
                     return new List<IDocumentElement>() { image };
                 }
                 return obj.ExtractDataFromTextTag(i, lastHeaders, null);
@@ -549,7 +546,7 @@ namespace CalvaTo.FileParsers.Document.Common
             obj.Text += text;
             var te = GetDocumentElements(obj, element.InnerHtml, lastHeaders, chieldInfos, style);
             if (te.Count > 0 && lastHeaders.Count > 0)
-                lastHeaders[lastHeaders.Count - 1].Item1.ChieldElements.AddRange(te);
+                lastHeaders[0].Item1.ChieldElements.AddRange(te);
             return te;
         }
 

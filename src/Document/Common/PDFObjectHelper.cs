@@ -181,13 +181,13 @@ namespace CalvaTo.FileParsers.Document.Common
             {
                 if (obj2.TryGetPng(out byte[] text))
                 {
-                    value.Add(new DocumentImage(text, obj2.HeightInSamples, obj2.WidthInSamples, Format.PNG));
+                    value.Add(new DocumentImage(text, obj2.HeightInSamples, obj2.WidthInSamples, CalvaTo.FileParsers.Enums.Format.PNG));
                     continue;
                 }
 
-                if (obj2.TryGetBytes(out IReadOnlyList<byte> bytes))
+                if (obj2.TryGetBytesAsMemory(out Memory<byte> bytes))
                 {
-                    value.Add(new DocumentImage(bytes.ToArray(), obj2.HeightInSamples, obj2.WidthInSamples, Format.JPEG));
+                    value.Add(new DocumentImage(bytes.ToArray(), obj2.HeightInSamples, obj2.WidthInSamples, CalvaTo.FileParsers.Enums.Format.JPEG));
                 }
                 else
                 {

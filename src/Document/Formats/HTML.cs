@@ -92,8 +92,7 @@ namespace CalvaTo.FileParsers.Document.Formats
         /// <param name="htmlDocument"></param>
         public void ExecuteData(IDocument htmlDocument)
         {
-            // The page text stays empty; nothing in this method adds to it before it is stored in
-            // Text.
+            // The page text is the text of its rows, joined with spaces.
             string text = string.Empty;
             List<(DocumentHeader, HtmlHeaderType)> headers = new List<(DocumentHeader, HtmlHeaderType)>();
             // The extractor receives this instance and a local header list, but the page below is
@@ -111,6 +110,7 @@ namespace CalvaTo.FileParsers.Document.Formats
                     // Only row words feed the page's word list; words inside tables and lists are
                     // not added.
                     words.AddRange(row.Words);
+                    text += (text.Length > 0 ? " " : "") + row.Text;
                     Rows.Add(row);
                 }
                 else if (item is DocumentTable table)
@@ -128,7 +128,7 @@ namespace CalvaTo.FileParsers.Document.Formats
             }
 
             DocumentPage page = new DocumentPage(
-                    pageText: text,
+                    text: text,
                     elements: elements,
                     words: words,
                     headers: Headers);

@@ -102,17 +102,17 @@ namespace CalvaTo.FileParsers.Document.Formats
                         if (row.IsAllWordsIsBold == true)
                         {
                             wordsParts = null;
-                            if (lastRows?.Count > 0)
-                            {
-                                TryAddHeader(page, headers, lastRows, upLevelHeaders, lastHeaders, ref allRows, ref lastHeader);
-                                lastRows = null;
-                            }
-
                             if (words?.Count > 0 && lastHeader != null)
                             {
                                 lastHeader.ChieldElements.AddRange(words);
                                 words.ForEach(r => r.Header = lastHeader);
                                 words = null;
+                            }
+
+                            if (lastRows?.Count > 0)
+                            {
+                                TryAddHeader(page, headers, lastRows, upLevelHeaders, lastHeaders, ref allRows, ref lastHeader);
+                                lastRows = null;
                             }
 
                             if (rowsForHeader.Count > 0)
@@ -168,17 +168,17 @@ namespace CalvaTo.FileParsers.Document.Formats
                             }
                             else
                             {
-                                if (lastRows?.Count > 0)
-                                {
-                                    TryAddHeader(page, headers, lastRows, upLevelHeaders, lastHeaders, ref allRows, ref lastHeader);
-                                    lastRows = null;
-                                }
-
                                 if (words?.Count > 0 && lastHeader != null)
                                 {
                                     lastHeader.ChieldElements.AddRange(words);
                                     words.ForEach(r => r.Header = lastHeader);
                                     words = null;
+                                }
+
+                                if (lastRows?.Count > 0)
+                                {
+                                    TryAddHeader(page, headers, lastRows, upLevelHeaders, lastHeaders, ref allRows, ref lastHeader);
+                                    lastRows = null;
                                 }
 
                                 if (rowsForHeader.Count > 0)
@@ -211,17 +211,17 @@ namespace CalvaTo.FileParsers.Document.Formats
                         }
                         else
                         {
-                            if (lastRows?.Count > 0)
-                            {
-                                TryAddHeader(page, headers, lastRows, upLevelHeaders, lastHeaders, ref allRows, ref lastHeader);
-                                lastRows = null;
-                            }
-
                             if (words?.Count > 0 && lastHeader != null)
                             {
                                 lastHeader.ChieldElements.AddRange(words);
                                 words.ForEach(r => r.Header = lastHeader);
                                 words = null;
+                            }
+
+                            if (lastRows?.Count > 0)
+                            {
+                                TryAddHeader(page, headers, lastRows, upLevelHeaders, lastHeaders, ref allRows, ref lastHeader);
+                                lastRows = null;
                             }
 
                             if (rowsForHeader.Count > 0)
@@ -257,18 +257,18 @@ namespace CalvaTo.FileParsers.Document.Formats
                 lastPage = page;
             }
 
-            // Closes a header run that was still open at the end of the document.
-            if (lastRows?.Count > 0)
-            {
-                TryAddHeader(lastPage, headers, lastRows, upLevelHeaders, lastHeaders, ref allRows, ref lastHeader);
-            }
-
-            // Trailing body rows go to the last header. When no header was ever found, they are
-            // attached to nothing.
+            // Trailing body rows go to the last header, before a run still open closes. When no
+            // header was ever found, they are attached to nothing.
             if (words?.Count > 0 && lastHeader != null)
             {
                 lastHeader.ChieldElements.AddRange(words);
                 words.ForEach(r => r.Header = lastHeader);
+            }
+
+            // Closes a header run that was still open at the end of the document.
+            if (lastRows?.Count > 0)
+            {
+                TryAddHeader(lastPage, headers, lastRows, upLevelHeaders, lastHeaders, ref allRows, ref lastHeader);
             }
 
             return headers;

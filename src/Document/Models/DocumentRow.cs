@@ -329,10 +329,10 @@ namespace CalvaTo.FileParsers.Document.Models
         /// </summary>
         public void Union(DocumentRow other)
         {
+            // The text is read before the words are joined, so a text never read is built from this
+            // row's own words.
+            this.text = this.Text + " " + other.Text;
             this.Words.AddRange(other.Words);
-            // When this row's text was never read, the cached text is null, so the result begins
-            // with a space and drops this row's own words.
-            this.text = this.text + " " + other.Text;
         }
     }
 }

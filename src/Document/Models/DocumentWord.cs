@@ -20,9 +20,8 @@ namespace CalvaTo.FileParsers.Document.Models
 
         private readonly double? fontSize = null;
         /// <summary>
-        /// Falls back to the most frequent letter size only when no explicit size was stored; every
-        /// shown constructor stores one, so a word built with the default 0 reports 0 here, not the
-        /// frequent size.
+        /// Falls back to the most frequent letter size when no explicit size was stored, as the
+        /// letter-based constructor leaves it by default.
         /// </summary>
         public double FontSize => fontSize == null ? FriquentFontSize : fontSize.GetValueOrDefault();
         public double FriquentFontSize { get; private set; }
@@ -126,7 +125,7 @@ namespace CalvaTo.FileParsers.Document.Models
         /// Only this constructor fills Letters and the letter statistics; the other constructors
         /// leave Letters null and the statistics zero.
         /// </summary>
-        public DocumentWord(string value, List<DocumentLetter> latters = null, string fontName = null, double fontSize = 0, DocumentBoundingBox? boundingBox = null, TextIndexing textIndexing = TextIndexing.Unknown)
+        public DocumentWord(string value, List<DocumentLetter> latters = null, string fontName = null, double? fontSize = null, DocumentBoundingBox? boundingBox = null, TextIndexing textIndexing = TextIndexing.Unknown)
         {
             Value = value;
             FontName = fontName;

@@ -81,9 +81,9 @@ namespace CalvaTo.FileParsers.Table.Formats
                 while (csv.Read())
                 {
                     DataRow newRow = dt.NewRow();
-                    newRow.ItemArray = new List<KeyValuePair<string, object>>(csv.GetRecord<dynamic>()).Select(x => x.Value.ToString()).ToArray();
+                    newRow.ItemArray = new List<KeyValuePair<string, object>>(csv.GetRecord<dynamic>()).Select(x => x.Value?.ToString()).ToArray();
                     // Rows whose field count differs from the header's column count are dropped.
-                    if (newRow.ItemArray.Length == dt.Columns.Count)
+                    if (csv.Context.Record.Length == dt.Columns.Count)
                     {
                         dt.Rows.Add(newRow);
                     }

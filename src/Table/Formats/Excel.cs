@@ -15,7 +15,7 @@ namespace CalvaTo.FileParsers.Table.Formats
     /// <summary>
     /// Предоставляет функции для обработки Xls файлов
     /// </summary>
-    public class Excel : ITableFormat<ExcelTablePage>, IFormat
+    public class Excel : ITableFormat<ExcelTablePage>, CalvaTo.FileParsers.Interfaces.IFormat
     {
         /// <summary>
         /// Список таблиц Xls файла
@@ -189,28 +189,13 @@ namespace CalvaTo.FileParsers.Table.Formats
             if (tablePageIndex >= 0 && columnIndexs != null && columnIndexs.Length > 0 && tablePageIndex < TablePages.Count)
             {
                 var dataTable = this.TablePages[tablePageIndex].DataTable;
-                for (int i = 0; i < columnIndexs.Length; i++)
+                // Removal runs from the highest index down, so each RemoveAt leaves the lower
+                // indexes still to be removed where they were. DataTable drops the cells itself.
+                foreach (var columnIndex in columnIndexs.Distinct().OrderByDescending(x => x))
                 {
-                    if (columnIndexs[i] >= 0 && columnIndexs[i] < dataTable.Columns.Count)
+                    if (columnIndex >= 0 && columnIndex < dataTable.Columns.Count)
                     {
-                        dataTable.Columns.RemoveAt(columnIndexs[i]);
-                    }
-                }
-
-                foreach (var row in dataTable.Rows)
-                {
-                    var dataRow = row as DataRow;
-                    if (dataRow != null)
-                    {
-                        var itemArray = new List<object>();
-                        for (int i = 0; i < dataRow.ItemArray.Length; i++)
-                        {
-                            if (!columnIndexs.Contains(i))
-                            {
-                                itemArray.Add(dataRow.ItemArray[i]);
-                            }
-                        }
-                        dataRow.ItemArray = itemArray.ToArray();
+                        dataTable.Columns.RemoveAt(columnIndex);
                     }
                 }
             }
@@ -237,7 +222,7 @@ namespace CalvaTo.FileParsers.Table.Formats
 
         public void SetColumns(int tablePageIndex, params string[] columnNames)
         {
-            if (tablePageIndex >= 0 && tablePageIndex < TablePages.Count && columnNames != null && columnNames.Length > 0 && columnNames.Length < TablePages[tablePageIndex].DataTable.Rows.Count)
+            if (tablePageIndex >= 0 && tablePageIndex < TablePages.Count && columnNames != null && columnNames.Length > 0 && columnNames.Length <= TablePages[tablePageIndex].DataTable.Columns.Count)
             {
                 for (int i = 0; i < columnNames.Length; i++)
                 {
@@ -613,8 +598,9 @@ namespace CalvaTo.FileParsers.Table.Formats
 
                         if (isAdded)
                         {
-                            // Rows are added in sheet order, starting at firstRowIndex.
-                            valuesPattern = savedValuesPattern.AsEnumerable();
+                            // Rows are added in sheet order, starting at firstRowIndex. The first
+                            // added row's pattern is kept.
+                            valuesPattern = valuesPattern ?? savedValuesPattern.AsEnumerable();
                             var newRow = dataTable.NewRow();
                             newRow.ItemArray = columnValues;
                             dataTable.Rows.Add(newRow);

@@ -68,10 +68,26 @@ namespace CalvaTo.Units.Models
         }
 
         /// <summary>
+        /// Fetches only SMIDs not yet cached, under GetSemanticsKey.
+        /// </summary>
+        public Alert UpdateCacheGetSemantics(HashSet<ulong> smids, SMCore.Config.Server server = default(SMCore.Config.Server))
+        {
+            return UpdateCache(smids, GetSemanticsKey, server);
+        }
+
+        /// <summary>
+        /// Fetches only SMIDs not yet cached, under GetSemanticsListKey.
+        /// </summary>
+        public Alert UpdateCacheGetSemanticList(HashSet<ulong> smids, SMCore.Config.Server server = default(SMCore.Config.Server))
+        {
+            return UpdateCache(smids, GetSemanticsListKey, server);
+        }
+
+        /// <summary>
         /// Fetches only SMIDs not yet cached. If all are cached, no request is sent and OK is
         /// returned.
         /// </summary>
-        public Alert UpdateCacheGetSemanticList(HashSet<ulong> smids, SMCore.Config.Server server = default(SMCore.Config.Server))
+        Alert UpdateCache(HashSet<ulong> smids, string semanticsKey, SMCore.Config.Server server)
         {
             var request_smids = smids.ToList();
             var libs = new HashSet<ushort>();
@@ -87,7 +103,7 @@ namespace CalvaTo.Units.Models
                     libs.Add(UMKBRequests.IdParser.ExtractLibFromNewBigId(smid));
 
                 var requestSemantics = new RequestSemantics();
-                requestSemantics.Key = GetSemanticsListKey;
+                requestSemantics.Key = semanticsKey;
                 requestSemantics.SemanticsElement = new SMCore.Semantics.Models.SemanticsElement[]
                 {
                     new SMCore.Semantics.Models.SemanticsElement

@@ -13,7 +13,7 @@ namespace CalvaTo.FileParsers.Document.Models.Data
         /// <summary>
         /// True when indexing is the only field set.
         /// </summary>
-        public bool FillOnlyTextIndexing => string.IsNullOrEmpty(FontName) && FontSize == 0 && !IsBold && !IsItalic && TextIndexing != TextIndexing.None;
+        public bool FillOnlyTextIndexing => string.IsNullOrEmpty(FontName) && FontSize == 0 && !IsBold && !IsItalic && TextIndexing != TextIndexing.Unknown;
 
         public TextStyle(double fontSize, string fontName, bool isBold, bool isItalic, TextIndexing textIndexing)
         {
@@ -68,7 +68,7 @@ namespace CalvaTo.FileParsers.Document.Models.Data
         }
 
         /// <summary>
-        /// Fields left unset in a (blank name, size 0, false, None) are filled from b, and a's set
+        /// Fields left unset in a (blank name, size 0, false, Unknown) are filled from b, and a's set
         /// values win. Example: a = size 0 italic, b = size 11 bold gives size 11, bold and italic.
         /// </summary>
         public static TextStyle operator +(TextStyle a, TextStyle b)
@@ -87,7 +87,7 @@ namespace CalvaTo.FileParsers.Document.Models.Data
             if (a.IsItalic == false && a.IsItalic != b.IsItalic) newClass.IsItalic = b.IsItalic;
             else newClass.IsItalic = a.IsItalic;
 
-            if (a.TextIndexing == TextIndexing.None && a.TextIndexing != b.TextIndexing) newClass.TextIndexing = b.TextIndexing;
+            if (a.TextIndexing == TextIndexing.Unknown && a.TextIndexing != b.TextIndexing) newClass.TextIndexing = b.TextIndexing;
             else newClass.TextIndexing = a.TextIndexing;
 
             return newClass;
@@ -95,7 +95,7 @@ namespace CalvaTo.FileParsers.Document.Models.Data
 
         /// <summary>
         /// Only fields that are set in this style (a non-empty name, a size above 0, a true flag,
-        /// indexing other than None) and equal in other are copied. It returns true if at least one
+        /// indexing other than Unknown) and equal in other are copied. It returns true if at least one
         /// field matched, so two plain styles give false even when they are equal.
         /// </summary>
         public bool TryGetIntesect(TextStyle other, out TextStyle result)
@@ -127,7 +127,7 @@ namespace CalvaTo.FileParsers.Document.Models.Data
                 success = true;
             }
 
-            if (TextIndexing != TextIndexing.None && TextIndexing == other.TextIndexing)
+            if (TextIndexing != TextIndexing.Unknown && TextIndexing == other.TextIndexing)
             {
                 result.TextIndexing = TextIndexing;
                 success = true;
