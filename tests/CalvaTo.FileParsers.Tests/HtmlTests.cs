@@ -102,7 +102,7 @@ namespace CalvaTo.FileParsers.Tests
         }
 
         [Fact]
-        public void PagesAreReadByAddress()
+        public async Task PagesAreReadByAddress()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -122,7 +122,7 @@ namespace CalvaTo.FileParsers.Tests
 
             var html = HTML.GetDocumentByAddress($"http://127.0.0.1:{port}/page");
 
-            Assert.True(serve.Wait(TimeSpan.FromSeconds(10)));
+            await serve.WaitAsync(TimeSpan.FromSeconds(10));
             Assert.Equal(new[] { "over http" }, Texts(Assert.Single(html.Headers)));
         }
 
