@@ -27,7 +27,7 @@ namespace CalvaTo.FileParsers.Tests
         {
             new object[] { "Report" },
             new object[] { "Name", "Size", null, "Price" },
-            new object[] { "a", "10", "cm", 1.5 },
+            new object[] { "a", 10d, "cm", 1.5 },
             new object[] { "b", "20", "mm", 2d },
         }, new CellRangeAddress(0, 0, 0, 3), new CellRangeAddress(1, 1, 1, 2));
 

@@ -815,7 +815,7 @@ namespace CalvaTo.FileParsers.Document.Common
                 }
 
                 var len = rows[i].Count;
-                if (rangs.TryGetValue(i, out Dictionary<int, CellRange> ranges2) && len < maxColumnLength)
+                if (rangs.TryGetValue(data.Rows.Count, out Dictionary<int, CellRange> ranges2) && len < maxColumnLength)
                 {
                     List<string> newRow = new List<string>();
                     int g = 0;
@@ -823,7 +823,7 @@ namespace CalvaTo.FileParsers.Document.Common
                     {
                         if (ranges2.TryGetValue(j, out var range))
                         {
-                            if (range.FromColumn != j || range.FromRow != i)
+                            if (range.FromColumn != j || range.FromRow != data.Rows.Count)
                             {
                                 newRow.Add("");
                                 continue;

@@ -575,7 +575,7 @@ namespace CalvaTo.FileParsers.Table.Formats
                                 var newValue = "";
                                 for (int k = 0; k < resultContaintData.Item2.Count; k++)
                                 {
-                                    newValue += ((k > 0) ? " " : "") + (originDataTable.Rows[i].ItemArray[resultContaintData.Item2[k]] as string);
+                                    newValue += ((k > 0) ? " " : "") + originDataTable.Rows[i].ItemArray[resultContaintData.Item2[k]].ToString();
                                     // Width starts at 1 and grows by one for every column in the
                                     // merge that holds data somewhere in the sheet. For example,
                                     // merge 3..5 where columns 3 and 5 have data gives width 3.
