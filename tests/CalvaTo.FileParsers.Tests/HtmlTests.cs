@@ -70,14 +70,15 @@ namespace CalvaTo.FileParsers.Tests
         {
             var table = Assert.Single(Read("<table><tr><th>A</th><th colspan='2'>B</th></tr><tr><td rowspan='2'>x</td><td>1</td><td>2</td></tr><tr><td>3</td><td>4</td></tr></table>").Tables);
 
-            Assert.Equal(new[] { "A|B|", "x|1|2", "|3|4" }, table.DataTable.Rows.Cast<DataRow>().Select(r => string.Join("|", r.ItemArray)));
+            static string[] Rows(DocumentTable t) => t.DataTable.Rows.Cast<DataRow>().Select(r => string.Join("|", r.ItemArray)).ToArray();
+            Assert.Equal(new[] { "A|B|", "x|1|2", "|3|4" }, Rows(table));
             Assert.Equal(new[] { new CellRange { FromColumn = 1, ToColumn = 2 }, new CellRange { FromRow = 1, ToRow = 2 } }, table.CellRanges);
 
             // Below a header row, spans are looked up by the table's own row.
             var spanned = Assert.Single(Read("<table><tr><th>Item</th><th>Qty</th><th>Price</th></tr><tr><td colspan='2'>Seed pack</td><td>4</td></tr><tr><td>Trowel</td><td>1</td><td>12</td></tr></table>").Tables);
-            Assert.Equal(new[] { "Seed pack||4", "Trowel|1|12" }, spanned.DataTable.Rows.Cast<DataRow>().Select(r => string.Join("|", r.ItemArray)));
+            Assert.Equal(new[] { "Seed pack||4", "Trowel|1|12" }, Rows(spanned));
             var rowSpanned = Assert.Single(Read("<table><tr><th>Day</th><th>Task</th></tr><tr><td rowspan='2'>Mon</td><td>dig</td></tr><tr><td>sow</td></tr></table>").Tables);
-            Assert.Equal(new[] { "Mon|dig", "|sow" }, rowSpanned.DataTable.Rows.Cast<DataRow>().Select(r => string.Join("|", r.ItemArray)));
+            Assert.Equal(new[] { "Mon|dig", "|sow" }, Rows(rowSpanned));
         }
 
         [Fact]
