@@ -72,9 +72,8 @@ namespace CalvaTo.FileParsers
     /// </summary>
     public static Enums.Format? FileNameToFileFormat(string fileName)
     {
-      // The extension keeps its leading dot and its case, and the checks are case sensitive, so
-      // "report.CSV" yields null.
-      var extension = Path.GetExtension(fileName);
+      // The extension keeps its leading dot and is lower-cased, so "report.CSV" yields CSV.
+      var extension = Path.GetExtension(fileName)?.ToLowerInvariant();
 
       // Path.GetExtension returns an empty string when the name has no extension, and that falls
       // through every check to null; it returns null only for a null file name.

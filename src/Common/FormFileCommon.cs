@@ -18,7 +18,8 @@ namespace CalvaTo.FileParsers.Common
             var fd = new FileData { FileName = formFile.FileName };
             using (var ms = new MemoryStream())
             {
-                formFile.OpenReadStream().CopyTo(ms);
+                using (var stream = formFile.OpenReadStream())
+                    stream.CopyTo(ms);
                 fd.Buffer = ms.ToArray();
             }
             Enums.Format? format = FileTools.ContentTypeToFileFormat(formFile.ContentType);

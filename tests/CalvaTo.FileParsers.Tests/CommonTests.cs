@@ -19,7 +19,7 @@ namespace CalvaTo.FileParsers.Tests
         public void FormatLookupsMapNamesExtensionsAndContentTypes()
         {
             var names = new[] { "book.xlsx", "book.xls", "a.jpeg", "a.jpe", "index.html", "notes.txt", "report.CSV", "README" };
-            Assert.Equal(new Enums.Format?[] { Enums.Format.XLSX, Enums.Format.XLS, Enums.Format.JPEG, Enums.Format.JPE, Enums.Format.HTML, null, null, null },
+            Assert.Equal(new Enums.Format?[] { Enums.Format.XLSX, Enums.Format.XLS, Enums.Format.JPEG, Enums.Format.JPE, Enums.Format.HTML, null, Enums.Format.CSV, null },
                 names.Select(FileTools.FileNameToFileFormat));
 
             Assert.Equal("xlsx", FileTools.FormatToExtension(Enums.Format.XLSX));

@@ -66,6 +66,8 @@ namespace CalvaTo.FileParsers.Tests
             Assert.Equal(new[] { RowRegister.Upper, RowRegister.Lowwer, RowRegister.Mixed, RowRegister.Unknown },
                 new[] { Row("ONE", "TWO"), Row("one"), mixed, Row("42") }.Select(r => r.RowRegister));
             Assert.True(mixed.IsFirstLatterIsUpper);
+            // A word of size 0 has no size, so it never becomes the minimum.
+            Assert.Equal(10, new DocumentRow(new[] { 10, 0, 12 }.Select(size => new DocumentWord("w", new TextStyle(size, "Arial", false, false, TextIndexing.Unknown))).ToList()).MinFontSize);
 
             Assert.True(Row("TWO").IsEqualRow(Row("ONE")));
             Assert.True(Row("and more").IsEqualRow(mixed));

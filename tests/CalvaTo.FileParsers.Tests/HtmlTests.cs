@@ -63,6 +63,11 @@ namespace CalvaTo.FileParsers.Tests
             Assert.Equal(new[] { "H", "2", "O", "it" }, words.Select(w => w.Value));
             Assert.Equal(TextIndexing.SubScript, words[1].TextIndexing);
             Assert.True(words[3].IsItalic);
+
+            // A line break starts a row; tabs and non-breaking spaces separate words.
+            Assert.Equal(new[] { "alpha", "beta gamma delta" }, Read("<p>alpha\nbeta\tgamma&nbsp;delta</p>").Rows.Select(r => r.Text));
+            // A link's row is filed under the header once.
+            Assert.Equal(new[] { "link", "see" }, Texts(Assert.Single(Read("<h1>T</h1><p>see <a href='#'>link</a></p>").Headers)));
         }
 
         [Fact]
@@ -79,6 +84,9 @@ namespace CalvaTo.FileParsers.Tests
             Assert.Equal(new[] { "Seed pack||4", "Trowel|1|12" }, Rows(spanned));
             var rowSpanned = Assert.Single(Read("<table><tr><th>Day</th><th>Task</th></tr><tr><td rowspan='2'>Mon</td><td>dig</td></tr><tr><td>sow</td></tr></table>").Tables);
             Assert.Equal(new[] { "Mon|dig", "|sow" }, Rows(rowSpanned));
+            // A span in a row that starts below a row span begins after the taken column.
+            var taken = Assert.Single(Read("<table><tr><th>Key</th><th>X</th><th>Y</th></tr><tr><td rowspan='2'>a</td><td>1</td><td>2</td></tr><tr><td colspan='2'>3</td></tr></table>").Tables);
+            Assert.Equal(new[] { "a|1|2", "|3|" }, Rows(taken));
         }
 
         [Fact]

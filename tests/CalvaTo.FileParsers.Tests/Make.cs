@@ -1,5 +1,7 @@
 using NPOI.SS.UserModel;
 using NPOI.SS.Util;
+using SixLabors.ImageSharp;
+using SixLabors.ImageSharp.PixelFormats;
 using System;
 using System.IO;
 using System.Linq;
@@ -80,12 +82,17 @@ namespace CalvaTo.FileParsers.Tests
         }
 
         /// <summary>
-        /// A PDF page holding one PNG image.
+        /// A PDF page holding a PNG image and a 2x2 JPEG image.
         /// </summary>
         internal static byte[] PdfWithImage()
         {
+            var jpeg = new MemoryStream();
+            using (var image = new Image<Rgb24>(2, 2))
+                image.SaveAsJpeg(jpeg);
             var builder = new PdfDocumentBuilder();
-            builder.AddPage(PageSize.A4).AddPng(Convert.FromBase64String(Png), new PdfRectangle(100, 100, 150, 150));
+            var page = builder.AddPage(PageSize.A4);
+            page.AddPng(Convert.FromBase64String(Png), new PdfRectangle(100, 100, 150, 150));
+            page.AddJpeg(jpeg.ToArray(), new PdfRectangle(200, 100, 250, 150));
             return builder.Build();
         }
     }

@@ -58,23 +58,32 @@ namespace CalvaTo.FileParsers.Tests
             var pdf = new PDF();
             pdf.ExecuteData(Make.PdfWithImage());
 
-            var image = Assert.Single(pdf.Images);
+            Assert.Equal(2, pdf.Images.Count);
+            var image = pdf.Images[0];
             Assert.Equal((Enums.Format.PNG, 1, 1), (image.Format.Value, image.Height, image.Width));
             Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, image.Buffer.Take(4));
-            Assert.Same(image, Assert.Single(pdf.Pages[0].Images));
+            Assert.Equal(pdf.Images, pdf.Pages[0].Images);
+            // A JPEG stream, which PdfPig cannot decode, keeps its raw bytes as JPEG.
+            var jpeg = pdf.Images[1];
+            Assert.Equal((Enums.Format.JPEG, 2, 2), (jpeg.Format.Value, jpeg.Height, jpeg.Width));
+            Assert.Equal(new byte[] { 0xFF, 0xD8 }, jpeg.Buffer.Take(2));
             Assert.Empty(pdf.Rows);
         }
 
         [Fact]
         public void BoldRunsNestByFontAndJoinMatchingLines()
         {
-            var pdf = Read(new[] { "*14 PART ONE", "*14 OVERVIEW", "11 Body.", "*12 Scope", "*10 Detail", "11 Detail text.", "*14 PART TWO", "*12 Sub", "11 end." });
+            var pdf = Read(new[] { "*14 PART ONE", "*14 OVERVIEW", "11 Body.", "*12 Scope", "*10 Detail", "11 Detail text.", "*14 PART TWO", "*12 Sub", "11 end.", "*14 PART THREE" },
+                new[] { "*11 Key:|11 value", "*14 PART FOUR" }, new[] { "*14 PART FIVE", "11 five.", "*14 PART SIX" });
 
             var top = pdf.Headers.Where(h => h.Parent == null).ToList();
-            Assert.Equal(new[] { "PART ONE OVERVIEW", "PART TWO" }, top.Select(h => h.Text));
+            Assert.Equal(new[] { "PART ONE OVERVIEW", "PART TWO", "PART THREE", "PART FOUR", "PART FIVE", "PART SIX" }, top.Select(h => h.Text));
             Assert.Equal(2, top[0].Rows.Count);
             Assert.Equal("Detail", Assert.Single(Assert.Single(top[0].Chields).Chields).Text);
+            // Body rows before a header that ends a page or the document stay with the header above
+            // them, whatever row the next page starts with.
             Assert.Equal(new[] { "end." }, Texts(Assert.Single(top[1].Chields)));
+            Assert.Equal(new[] { "Body.", "", "Key: value", "", "five.", "" }, top.Select(h => string.Join(",", Texts(h))));
         }
     }
 }

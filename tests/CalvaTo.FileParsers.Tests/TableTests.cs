@@ -121,6 +121,9 @@ namespace CalvaTo.FileParsers.Tests
             Assert.Equal(new[] { "C" }, Names(second));
             Assert.Equal(new object[] { 1.5 }, second.Rows[1].ItemArray);
 
+            // An empty header cell keeps its column's name.
+            excel.SetColumns(2, 1);
+            Assert.Equal(new[] { "Name", "Size", "Column3", "Price" }, Names(excel.TablePages[2].DataTable));
             excel.RemoveAllCellRangeRows(2);
             Assert.Equal(new[] { "a", "b" }, excel.TablePages[2].DataTable.Rows.Cast<DataRow>().Select(r => r[0]));
             Assert.Empty(excel.TablePages[2].CellRanges);

@@ -39,6 +39,7 @@ namespace CalvaTo.FileParsers.Tests
             store.Relations.Add(new SemanticsConcept { Level = 1901, SMID_A = Km, SMID_B = M, Value_B = 1, Value_C = 1000, Route = 1 });
             store.Relations.Add(new SemanticsConcept { Level = 1901, SMID_A = M, SMID_B = Cm, Value_B = 1, Value_C = 100, Route = 1 });
             store.Relations.Add(new SemanticsConcept { Level = 1901, SMID_A = G, SMID_B = Kg, Value_B = 1, Value_C = 1000, Route = 2 });
+            store.Relations.Add(new SemanticsConcept { Level = 1901, Type = 1, SMID_A = Id(5, 1), SMID_B = Id(5, 2), Value_B = 1, Value_C = 2, Route = 1 });
             store.Names[Km] = "kilometre";
             store.Names[M] = "metre";
             store.Names[Kg] = "kilogram";
@@ -73,6 +74,7 @@ namespace CalvaTo.FileParsers.Tests
 
             Assert.Equal("Request alert code is not equal \"200\"!", Assert.Throws<Exception>(() => Converter.Convert(Id(9, 9), M, 1)).Message);
             Assert.Null(Converter.Convert(Kg, M, 1));
+            Assert.Equal("Unit is not found!", Assert.Throws<Exception>(() => Converter.Convert(Id(5, 1), M, 1)).Message);
         }
     }
 }

@@ -545,8 +545,10 @@ namespace CalvaTo.FileParsers.Document.Common
 
             obj.Text += text;
             var te = GetDocumentElements(obj, element.InnerHtml, lastHeaders, chieldInfos, style);
+            // Elements of a child tag were already added to the header by the child's own
+            // extraction, so they are added once.
             if (te.Count > 0 && lastHeaders.Count > 0)
-                lastHeaders[0].Item1.ChieldElements.AddRange(te);
+                lastHeaders[0].Item1.ChieldElements.AddRange(te.Where(e => !lastHeaders[0].Item1.ChieldElements.Contains(e)).ToList());
             return te;
         }
 
@@ -676,10 +678,11 @@ namespace CalvaTo.FileParsers.Document.Common
             text = text.Trim();
             text = text.Replace("\n\t", " ");
 
-            text = text.Replace("\t", "");
-            text = text.Replace("\n", "");
-            text = text.Replace("&nbsp;", "");
-            text = text.Replace("&nbsp", "");
+            // Tabs and non-breaking spaces separate words. A line break stays in its word, so
+            // GetDocumentElements starts a new row there.
+            text = text.Replace("\t", " ");
+            text = text.Replace("&nbsp;", " ");
+            text = text.Replace("&nbsp", " ");
 
             List<DocumentWord> words = new List<DocumentWord>();
             List<string> stringWords = WordExtracterCommon.ExtractWordsByWhiteSpace(text);
@@ -706,6 +709,9 @@ namespace CalvaTo.FileParsers.Document.Common
                 int greateCellIndex = 0;
                 foreach (var cell in row.Cells)
                 {
+                    // Columns taken by a span from an earlier row are skipped.
+                    while (rangs.TryGetValue(greateRowIndex, out var taken) && taken.ContainsKey(greateCellIndex))
+                        greateCellIndex++;
                     string text = cell.TextContent.Trim();
                     if (greateRowIndex == 0 && rowText.Contains(text))
                     {

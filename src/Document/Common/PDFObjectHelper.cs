@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UglyToad.PdfPig.Content;
+using UglyToad.PdfPig.Tokens;
 
 namespace CalvaTo.FileParsers.Document.Common
 {
@@ -46,8 +47,8 @@ namespace CalvaTo.FileParsers.Document.Common
 
         /// <summary>
         /// Builds one word from the given letters, so the text is rebuilt from newLetters rather
-        /// than taken from the words. Font and bounding box come from the first word only. Throws
-        /// on an empty sequence.
+        /// than taken from the words. Font comes from the first word only, and the bounding box
+        /// covers all of them. Throws on an empty sequence.
         /// </summary>
         public static DocumentWord ConcatWords(IEnumerable<Word> words, List<Letter> newLetters)
         {
@@ -64,10 +65,13 @@ namespace CalvaTo.FileParsers.Document.Common
                 text += letter.Value;
             }
 
-            // Despite the name this is the first word, so the merged word keeps only that word's
-            // box.
+            // Despite the name this is the first word, whose font the merged word keeps. The box
+            // runs from the first word to the last one.
             Word last = words.First();
-            return new DocumentWord(text, letters, last.FontName, default, last.BoundingBox.ToBoundingBox(), textIndexing: TextIndexing.Unknown);
+            var startBox = last.BoundingBox;
+            var endBox = words.Last().BoundingBox;
+            var box = new DocumentBoundingBox(Math.Max(startBox.Top, endBox.Top), startBox.Left, endBox.Right, Math.Min(startBox.Bottom, endBox.Bottom));
+            return new DocumentWord(text, letters, last.FontName, default, box, textIndexing: TextIndexing.Unknown);
         }
 
         /// <summary>
@@ -171,8 +175,9 @@ namespace CalvaTo.FileParsers.Document.Common
             return result;
         }
         /// <summary>
-        /// Each image is kept as PNG when it can be converted. Otherwise its decoded bytes are
-        /// labelled JPEG, and if that also fails the raw bytes are stored with no format.
+        /// Each image is kept as PNG when it can be converted. Otherwise its decoded samples are
+        /// stored with no format, and if that also fails the raw bytes are stored, labelled JPEG
+        /// when the stream is DCT encoded.
         /// </summary>
         private static List<DocumentImage> GetImages(Page obj)
         {
@@ -187,11 +192,13 @@ namespace CalvaTo.FileParsers.Document.Common
 
                 if (obj2.TryGetBytesAsMemory(out Memory<byte> bytes))
                 {
-                    value.Add(new DocumentImage(bytes.ToArray(), obj2.HeightInSamples, obj2.WidthInSamples, CalvaTo.FileParsers.Enums.Format.JPEG));
+                    value.Add(new DocumentImage(bytes.ToArray(), obj2.HeightInSamples, obj2.WidthInSamples, null));
                 }
                 else
                 {
-                    value.Add(new DocumentImage(obj2.RawBytes.ToArray(), obj2.HeightInSamples, obj2.WidthInSamples, null));
+                    // A raw stream under the DCTDecode filter is a JPEG file.
+                    bool isJpeg = obj2.ImageDictionary.TryGet(NameToken.Filter, out NameToken filter) && filter.Equals(NameToken.DctDecode);
+                    value.Add(new DocumentImage(obj2.RawBytes.ToArray(), obj2.HeightInSamples, obj2.WidthInSamples, isJpeg ? CalvaTo.FileParsers.Enums.Format.JPEG : null));
                 }
             }
 

@@ -283,9 +283,8 @@ namespace CalvaTo.FileParsers.Document.Models
                 string wordText = row.Words[i].Value.Trim();
                 if (i == 0 && wordText.Length > 0)
                 {
-                    // Takes the first character of the untrimmed word, so a leading space gives
-                    // false even when the trimmed word starts with a capital.
-                    string firstLatter = row.Words[i].Value.Substring(0, 1);
+                    // Takes the first character of the trimmed word.
+                    string firstLatter = wordText.Substring(0, 1);
                     if (FindUppers.IsMatch(firstLatter))
                     {
                         isFirstLatterIsUpper = true;

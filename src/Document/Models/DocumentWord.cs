@@ -189,8 +189,8 @@ namespace CalvaTo.FileParsers.Document.Models
             double sumFontSize = 0;
             foreach (DocumentWord word in words)
             {
-                // With sizes 0, 10 and 12, min becomes 10 and max becomes 12.
-                if (minFontSize == 0 || minFontSize > word.FontSize) minFontSize = word.FontSize;
+                // With sizes 10, 0 and 12, min becomes 10 and max becomes 12.
+                if (word.FontSize > 0 && (minFontSize == 0 || minFontSize > word.FontSize)) minFontSize = word.FontSize;
                 if (maxFontSize == 0 || maxFontSize < word.FontSize) maxFontSize = word.FontSize;
                 sumFontSize += word.FontSize;
 

@@ -173,8 +173,8 @@ namespace CalvaTo.FileParsers.Table.Formats
                 var dataTable = this.TablePages[tablePageIndex].DataTable;
                 for (int i = rowIndexs.Count - 1; i >= 0; i--)
                 {
-                    // Indexes outside the current row range are ignored.
-                    if (rowIndexs[i] >= 0 && rowIndexs[i] < dataTable.Rows.Count)
+                    // Indexes outside the current row range, or already removed, are ignored.
+                    if (rowIndexs[i] >= 0 && rowIndexs[i] < dataTable.Rows.Count && !removedRowIndexs.Contains(rowIndexs[i]))
                     {
                         dataTable.Rows.RemoveAt(rowIndexs[i]);
                         removedRowIndexs.Add(rowIndexs[i]);
@@ -213,9 +213,11 @@ namespace CalvaTo.FileParsers.Table.Formats
 
                 for (int i = 0; i < count; i++)
                 {
-                    // The header cell text becomes the column name, and DBNull gives an empty
-                    // name.
-                    TablePages[tablePageIndex].DataTable.Columns[i].ColumnName = TablePages[tablePageIndex].DataTable.Rows[indexRow].ItemArray[i].ToString();
+                    // The header cell text becomes the column name. An empty or DBNull cell keeps
+                    // the column's name, since a table rejects an empty one.
+                    var columnName = TablePages[tablePageIndex].DataTable.Rows[indexRow].ItemArray[i].ToString();
+                    if (!string.IsNullOrEmpty(columnName))
+                        TablePages[tablePageIndex].DataTable.Columns[i].ColumnName = columnName;
                 }
             }
         }
@@ -235,7 +237,8 @@ namespace CalvaTo.FileParsers.Table.Formats
         {
             var result = new DataTable();
 
-            var excelDataReader = GetExcelDataReader(buffer);
+            // The reader owns its memory stream, so it is disposed with it.
+            using var excelDataReader = GetExcelDataReader(buffer);
             var dataSet = excelDataReader.AsDataSet();
             var dataTable = dataSet.Tables[0];
             if (dataTable.Rows.Count > 0)

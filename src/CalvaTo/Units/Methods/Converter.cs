@@ -13,7 +13,8 @@ namespace CalvaTo.Units.Methods
     {
         /// <summary>
         /// Returns null when both units are known but no conversion chain joins them. Throws if the
-        /// cache was never initialised or no key is set.
+        /// cache was never initialised, no key is set, or the service returns no conversion for a
+        /// unit.
         /// </summary>
         public static double? Convert(ulong fromUnitSMID, ulong toUnitSMID, double value)
         {
@@ -54,8 +55,10 @@ namespace CalvaTo.Units.Methods
                     else
                         throw new Exception("Keys is empty or null!");
 
-                    // Retries after the cache update. A unit that the service does not return
-                    // leads to another update request on the next pass.
+                    // Retries after the cache update, once the cache holds both units. A unit that
+                    // the service does not return as a conversion is not asked for again.
+                    if (CacheManager.Instance.GetUnits(request_smids).Count != request_smids.Count)
+                        throw new Exception("Unit is not found!");
                     return Convert(fromUnitSMID, toUnitSMID, value);
                 }
             }
