@@ -16,11 +16,11 @@ namespace CalvaTo.FileParsers.Table
         {
             switch (format)
             {
-                case CalvaTo.FileParsers.Enums.Format.CSV:
+                case Format.CSV:
                     return new CSV();
 
-                case CalvaTo.FileParsers.Enums.Format.XLS:
-                case CalvaTo.FileParsers.Enums.Format.XLSX:
+                case Format.XLS:
+                case Format.XLSX:
                     return new Excel();
 
                 default:
@@ -32,22 +32,22 @@ namespace CalvaTo.FileParsers.Table
         public static DataTable BufferToDataTable(byte[] buffer, Format format)
         {
             // Unsupported formats return this empty table instead of null.
-            var _data = new DataTable();
+            var data = new DataTable();
 
             switch (format)
             {
                 case Format.CSV:
-                    _data = CSV.BufferToDataTable(buffer, System.Globalization.CultureInfo.CurrentCulture, System.Text.Encoding.UTF8);
+                    data = CSV.BufferToDataTable(buffer, System.Globalization.CultureInfo.CurrentCulture, System.Text.Encoding.UTF8);
                     break;
 
                 case Format.XLS:
                 // XLS and XLSX share one reader.
                 case Format.XLSX:
-                    _data = Excel.BufferToDataTable(buffer);
+                    data = Excel.BufferToDataTable(buffer);
                     break;
             }
 
-            return _data;
+            return data;
         }
     }
 }

@@ -180,7 +180,6 @@ namespace CalvaTo.FileParsers.Table.Formats
                         removedRowIndexs.Add(rowIndexs[i]);
                     }
                 }
-                var cellRangeCount = this.TablePages[tablePageIndex].CellRanges.Count;
             }
         }
 
@@ -345,7 +344,7 @@ namespace CalvaTo.FileParsers.Table.Formats
         /// <returns></returns>
         public static CellRange[] GetCellRangesFromPattern(CellRange[] originCellRange, IEnumerable<(int, string)> columnsData, IEnumerable<(int, int)> valuesPattern, int index)
         {
-            var list = originCellRange.Select(x => x).ToList();
+            var list = originCellRange.ToList();
             // Adds a one-row merge for every pattern entry wider than 1. The merge starts at the
             // header column in the same position, or at the entry's own column when there is none.
             // For example, entry (4, 3) at position 1 with header column 6 gives columns 6..8 on
@@ -353,10 +352,10 @@ namespace CalvaTo.FileParsers.Table.Formats
             list.AddRange(valuesPattern.Select((x, tindex) => (x, tindex)).Where(x => x.x.Item2 > 1).Select(x =>
             {
                 var indexCellRange = x.x.Item1;
-                var kIndex = columnsData.Where((t, kindex) => kindex == x.tindex).ToList();
-                if (kIndex.Count > 0)
+                var headerColumns = columnsData.Where((t, kindex) => kindex == x.tindex).ToList();
+                if (headerColumns.Count > 0)
                 {
-                    indexCellRange = kIndex[0].Item1;
+                    indexCellRange = headerColumns[0].Item1;
                 }
                 return new CellRange()
                 {
@@ -415,7 +414,7 @@ namespace CalvaTo.FileParsers.Table.Formats
                 }
                 else if (otherCellRangeEnumerable.Any() && maxCellRangeEnumerable.Any())
                 {
-                    int kIndex = otherColumnData.First().index;
+                    int nextColumnIndex = otherColumnData.First().index;
                     return otherColumnData.Select((value, index) =>
                     {
                         int diff = 1;
@@ -426,36 +425,36 @@ namespace CalvaTo.FileParsers.Table.Formats
                         {
                             diff = enumerable.First().Item2;
                         }
-                        int mIndex = kIndex;
-                        var savedMaxCellRange = maxCellRangeEnumerable.Where(x => mIndex >= x.FromColumn && mIndex <= x.ToColumn);
+                        int columnIndex = nextColumnIndex;
+                        var savedMaxCellRange = maxCellRangeEnumerable.Where(x => columnIndex >= x.FromColumn && columnIndex <= x.ToColumn);
                         if (savedMaxCellRange.Any())
                         {
                             diff = savedMaxCellRange.Select(x => x.ToColumn - x.FromColumn + 1).First();
                         }
-                        kIndex += diff;
+                        nextColumnIndex += diff;
 
-                        return (mIndex, diff, value.value);
+                        return (columnIndex, diff, value.value);
                     }).Select(x => (x.Item1, x.value)).ToList();
                 }
             }
 
             // Reached when the new table has no merges, or when either side has none on its header
             // row. Indexes advance by the width of the origin merge covering them, or by 1.
-            int lIndex = otherColumnData.First().index;
+            int nextIndex = otherColumnData.First().index;
             return otherColumnData.Select(value =>
             {
-                int mIndex = lIndex;
-                var savedMaxCellRange = maxCellRangeEnumerable.Where(x => lIndex >= x.FromColumn && lIndex <= x.ToColumn);
+                int columnIndex = nextIndex;
+                var savedMaxCellRange = maxCellRangeEnumerable.Where(x => nextIndex >= x.FromColumn && nextIndex <= x.ToColumn);
                 if (savedMaxCellRange.Any())
                 {
-                    lIndex += (savedMaxCellRange.Select(x => x.ToColumn - x.FromColumn + 1).First());
+                    nextIndex += (savedMaxCellRange.Select(x => x.ToColumn - x.FromColumn + 1).First());
                 }
                 else
                 {
-                    lIndex++;
+                    nextIndex++;
                 }
 
-                return (mIndex, value.value);
+                return (columnIndex, value.value);
             }).ToList();
         }
 
@@ -489,26 +488,26 @@ namespace CalvaTo.FileParsers.Table.Formats
             {
                 for (int indexRow = 0; indexRow < dataTable.Rows.Count; indexRow++)
                 {
-                    var tmp = dataTable.Rows[indexRow].ItemArray.Select((value, indexColumn) =>
+                    var fittingCellCount = dataTable.Rows[indexRow].ItemArray.Select((value, indexColumn) =>
                     {
                         // Only single-row merges are considered. A cell covered by one merge
                         // scores the number of header columns inside that merge, an uncovered cell
                         // scores 1, and a cell covered by several merges scores -1.
-                        var ennumerableRanges = cellRanges.Where(range => range.ToRow - range.FromRow == 0 && indexRow >= range.FromRow && indexRow <= range.ToRow && indexColumn >= range.FromColumn && indexColumn <= range.ToColumn);
+                        var coveringRanges = cellRanges.Where(range => range.ToRow - range.FromRow == 0 && indexRow >= range.FromRow && indexRow <= range.ToRow && indexColumn >= range.FromColumn && indexColumn <= range.ToColumn);
 
-                        if (ennumerableRanges.Count() == 1)
+                        if (coveringRanges.Count() == 1)
                         {
-                            var range = ennumerableRanges.First();
+                            var range = coveringRanges.First();
                             return columnIndexs.Where(columnIndex => columnIndex >= range.FromColumn && columnIndex <= range.ToColumn).Count();
                         }
-                        else if (ennumerableRanges.Count() > 1)
+                        else if (coveringRanges.Count() > 1)
                         {
                             return -1;
                         }
 
                         return 1;
                     }).Where(x => x == 1 && x >= 0).Count();
-                    if (tmp >= columnIndexs.Count())
+                    if (fittingCellCount >= columnIndexs.Count())
                     {
                         return indexRow;
                     }
@@ -538,16 +537,16 @@ namespace CalvaTo.FileParsers.Table.Formats
                 var mergedColumns = AsEnumerable(originDataTable.Rows).Select(x => x.ItemArray.Select((value, index) => (index, string.IsNullOrEmpty(value as string))).ToList()).SelectMany(x => x).GroupBy(x => x.Item1).Select(x => (x.Key, x.Where(xt => !xt.Item2).Any()));
                 dataTable.Columns.AddRange(columnsData.Select(x => new DataColumn(x.Item2, typeof(string))).ToArray());
                 var columnIndexEnumerable = columnsData.Select(c => c.Item1);
-                var cachedContaintData = new Dictionary<int, (bool, List<int>)>();
+                var cachedContainsData = new Dictionary<int, (bool, List<int>)>();
                 for (int i = firstRowIndex; i < originDataTable.Rows.Count; i++)
                 {
                     // Only header columns are kept, in sheet order, so position j matches position
                     // j of the header list.
-                    var tmp1 = originDataTable.Rows[i].ItemArray.Select((x, index) => (index, x)).Where(x => columnIndexEnumerable.Contains(x.Item1));
+                    var headerCells = originDataTable.Rows[i].ItemArray.Select((x, index) => (index, x)).Where(x => columnIndexEnumerable.Contains(x.Item1));
                     // Rows with no text in any header column are skipped.
-                    if (tmp1.Where(x => !string.IsNullOrEmpty(x.Item2 as string)).Any())
+                    if (headerCells.Where(x => !string.IsNullOrEmpty(x.Item2 as string)).Any())
                     {
-                        var columnValues = tmp1.Select(x => x.Item2).ToArray();
+                        var columnValues = headerCells.Select(x => x.Item2).ToArray();
 
                         var isAdded = true;
                         var savedValuesPattern = new List<(int, int)>();
@@ -558,31 +557,31 @@ namespace CalvaTo.FileParsers.Table.Formats
                         }
                         for (int j = 0; j < columnValues.Length; j++)
                         {
-                            var columnIndex = tmp1.ElementAt(j).Item1;
+                            var columnIndex = headerCells.ElementAt(j).Item1;
                             var pattern = (columnIndex, 1);
                             //Если колонка была объединенной во всех строках
 
-                            if (!cachedContaintData.TryGetValue(columnIndex, out (bool, List<int>) resultContaintData))
+                            if (!cachedContainsData.TryGetValue(columnIndex, out (bool, List<int>) containsData))
                             {
-                                resultContaintData = ContainsData(cellRanges, columnIndex, indexRowColumns, columnIndexEnumerable);
+                                containsData = ContainsData(cellRanges, columnIndex, indexRowColumns, columnIndexEnumerable);
                             }
 
                             // A single disqualified header column drops the whole row.
-                            if (!resultContaintData.Item1)
+                            if (!containsData.Item1)
                             {
                                 isAdded = false;
                                 break;
                             }
-                            else if (resultContaintData.Item2.Count > 0)
+                            else if (containsData.Item2.Count > 0)
                             {
                                 var newValue = "";
-                                for (int k = 0; k < resultContaintData.Item2.Count; k++)
+                                for (int k = 0; k < containsData.Item2.Count; k++)
                                 {
-                                    newValue += ((k > 0) ? " " : "") + originDataTable.Rows[i].ItemArray[resultContaintData.Item2[k]].ToString();
+                                    newValue += ((k > 0) ? " " : "") + originDataTable.Rows[i].ItemArray[containsData.Item2[k]].ToString();
                                     // Width starts at 1 and grows by one for every column in the
                                     // merge that holds data somewhere in the sheet. For example,
                                     // merge 3..5 where columns 3 and 5 have data gives width 3.
-                                    if (mergedColumns.Where(x => x.Item1 == resultContaintData.Item2[k]).First().Item2)
+                                    if (mergedColumns.Where(x => x.Item1 == containsData.Item2[k]).First().Item2)
                                     {
                                         pattern.Item2 += 1;
                                     }
@@ -621,43 +620,43 @@ namespace CalvaTo.FileParsers.Table.Formats
             {
                 var mergedColumns = AsEnumerable(originDataTable.Rows).Select(x => x.ItemArray.Select((value, index) => (index, string.IsNullOrEmpty(value as string))).ToList()).SelectMany(x => x).GroupBy(x => x.Item1).Select(x => (x.Key, x.Where(xt => !xt.Item2).Any()));
                 var columnIndexEnumerable = columnsData.Select(c => c.Item1);
-                var cachedContaintData = new Dictionary<int, (bool, List<int>)>();
+                var cachedContainsData = new Dictionary<int, (bool, List<int>)>();
                 for (int i = firstRowIndex; i < originDataTable.Rows.Count; i++)
                 {
-                    var tmp1 = originDataTable.Rows[i].ItemArray.Select((x, index) => (index, x)).Where(x => columnIndexEnumerable.Contains(x.Item1));
-                    if (tmp1.Where(x => !string.IsNullOrEmpty(x.Item2 as string)).Any())
+                    var headerCells = originDataTable.Rows[i].ItemArray.Select((x, index) => (index, x)).Where(x => columnIndexEnumerable.Contains(x.Item1));
+                    if (headerCells.Where(x => !string.IsNullOrEmpty(x.Item2 as string)).Any())
                     {
-                        var columnValues = tmp1.Select(x => x.Item2).ToArray();
+                        var columnValues = headerCells.Select(x => x.Item2).ToArray();
 
                         var isAdded = true;
                         var savedValuesPattern = new List<(int, int)>();
                         for (int j = 0; j < columnValues.Length; j++)
                         {
-                            var columnIndex = tmp1.ElementAt(j).Item1;
+                            var columnIndex = headerCells.ElementAt(j).Item1;
                             var pattern = (columnIndex, 1);
                             //Если колонка была объединенной во всех строках
 
-                            if (!cachedContaintData.TryGetValue(columnIndex, out (bool, List<int>) resultContaintData))
+                            if (!cachedContainsData.TryGetValue(columnIndex, out (bool, List<int>) containsData))
                             {
-                                resultContaintData = ContainsData(cellRanges, columnIndex, indexRowColumns, columnIndexEnumerable);
+                                containsData = ContainsData(cellRanges, columnIndex, indexRowColumns, columnIndexEnumerable);
                             }
 
-                            if (!resultContaintData.Item1)
+                            if (!containsData.Item1)
                             {
                                 isAdded = false;
                                 break;
                             }
-                            else if (resultContaintData.Item2.Count > 0)
+                            else if (containsData.Item2.Count > 0)
                             {
                                 // Here width starts at 0, so it equals the number of merged
                                 // columns that hold data. For the same merge 3..5 with data in
                                 // columns 3 and 5, width is 2.
                                 pattern.Item2 = 0;
                                 var newValue = "";
-                                for (int k = 0; k < resultContaintData.Item2.Count; k++)
+                                for (int k = 0; k < containsData.Item2.Count; k++)
                                 {
-                                    newValue += ((k > 0) ? " " : "") + (originDataTable.Rows[i].ItemArray[resultContaintData.Item2[k]] as string);
-                                    if (mergedColumns.Where(x => x.Item1 == resultContaintData.Item2[k]).First().Item2)
+                                    newValue += ((k > 0) ? " " : "") + (originDataTable.Rows[i].ItemArray[containsData.Item2[k]] as string);
+                                    if (mergedColumns.Where(x => x.Item1 == containsData.Item2[k]).First().Item2)
                                     {
                                         pattern.Item2 += 1;
                                     }

@@ -86,15 +86,15 @@ namespace CalvaTo.FileParsers.Table.Models
                 }
                 var cellRangesRowKeys = indexCellRangesByRows.Keys.ToList();
                 cellRangesRowKeys.Sort();
-                var newShortCellRanges = new List<CellRange>();
+                var sortedCellRanges = new List<CellRange>();
                 for (var i = 0; i < cellRangesRowKeys.Count; i++)
                 {
                     foreach (var cellRangePos in indexCellRangesByRows[cellRangesRowKeys[i]])
                     {
-                        newShortCellRanges.Add(cellRanges[cellRangePos]);
+                        sortedCellRanges.Add(cellRanges[cellRangePos]);
                     }
                 }
-                return newShortCellRanges;
+                return sortedCellRanges;
             }
             return cellRanges;
         }
@@ -113,27 +113,27 @@ namespace CalvaTo.FileParsers.Table.Models
             {
                 if (row != null)
                 {
-                    List<int> noEmptyRowsIndexes = new List<int>();
-                    NoEmptyRowCells.Add(noEmptyRowsIndexes);
+                    List<int> noEmptyCellIndexes = new List<int>();
+                    NoEmptyRowCells.Add(noEmptyCellIndexes);
                     for (int celli = 0; celli < row.ItemArray.Length; celli++)
                     {
                         // DBNull values give an empty string, so they count as empty cells.
                         string cellValue = row.ItemArray[celli].ToString();
                         if (!string.IsNullOrEmpty(cellValue))
                         {
-                            noEmptyRowsIndexes.Add(celli);
+                            noEmptyCellIndexes.Add(celli);
                         }
                     }
 
                     // Ties add to the list, and a larger count restarts it. Counts 2,3,3 give a
                     // max of 3 and rows [1,2]. If every row is empty, the max is 0 and every row
                     // is listed.
-                    if (maxNoEmptyCellsInRows < noEmptyRowsIndexes.Count)
+                    if (maxNoEmptyCellsInRows < noEmptyCellIndexes.Count)
                     {
-                        maxNoEmptyCellsInRows = noEmptyRowsIndexes.Count;
+                        maxNoEmptyCellsInRows = noEmptyCellIndexes.Count;
                         maxRowAllCellNoEmptyIndexes = new List<int> { rowI };
                     }
-                    else if (maxNoEmptyCellsInRows == noEmptyRowsIndexes.Count)
+                    else if (maxNoEmptyCellsInRows == noEmptyCellIndexes.Count)
                     {
                         maxRowAllCellNoEmptyIndexes.Add(rowI);
                     }
@@ -237,21 +237,21 @@ namespace CalvaTo.FileParsers.Table.Models
 
                 foreach (var rowIndex in rowIndexItems)
                 {
-                    if (!MapCellRangesForCells_Rows.TryGetValue(rowIndex, out var cellMap))
+                    if (!MapCellRangesForCells_Rows.TryGetValue(rowIndex, out var rowCellMap))
                     {
-                        MapCellRangesForCells_Rows.Add(rowIndex, cellMap = new Dictionary<int, CellRange>());
+                        MapCellRangesForCells_Rows.Add(rowIndex, rowCellMap = new Dictionary<int, CellRange>());
                     }
 
                     foreach (var columnIndex in columnIndexItems)
                     {
                         // Dictionary.Add throws if two ranges cover the same cell, so the ranges
                         // must not overlap.
-                        cellMap.Add(columnIndex, cellRange);
-                        if (!MapCellRangesForCells_Columns.TryGetValue(columnIndex, out var cellMap_2))
+                        rowCellMap.Add(columnIndex, cellRange);
+                        if (!MapCellRangesForCells_Columns.TryGetValue(columnIndex, out var columnCellMap))
                         {
-                            MapCellRangesForCells_Columns.Add(columnIndex, cellMap_2 = new Dictionary<int, CellRange>());
+                            MapCellRangesForCells_Columns.Add(columnIndex, columnCellMap = new Dictionary<int, CellRange>());
                         }
-                        cellMap_2.Add(rowIndex, cellRange);
+                        columnCellMap.Add(rowIndex, cellRange);
                     }
                 }
             }
@@ -310,8 +310,7 @@ namespace CalvaTo.FileParsers.Table.Models
                     // Keeps only ranges spanning a single row.
                     if(cellRange.ToRow - cellRange.FromRow == 0)
                     {
-                        int indexR = cellRange.FromRow;
-                        indexRow.Add(indexR);
+                        indexRow.Add(cellRange.FromRow);
                     }
                 }
             }
