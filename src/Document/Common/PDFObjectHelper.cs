@@ -65,13 +65,13 @@ namespace CalvaTo.FileParsers.Document.Common
                 text += letter.Value;
             }
 
-            // Despite the name this is the first word, whose font the merged word keeps. The box
-            // runs from the first word to the last one.
-            Word last = words.First();
-            var startBox = last.BoundingBox;
+            // The merged word keeps the first word's font. The box runs from the first word to the
+            // last one.
+            Word first = words.First();
+            var startBox = first.BoundingBox;
             var endBox = words.Last().BoundingBox;
             var box = new DocumentBoundingBox(Math.Max(startBox.Top, endBox.Top), startBox.Left, endBox.Right, Math.Min(startBox.Bottom, endBox.Bottom));
-            return new DocumentWord(text, letters, last.FontName, default, box, textIndexing: TextIndexing.Unknown);
+            return new DocumentWord(text, letters, first.FontName, default, box, textIndexing: TextIndexing.Unknown);
         }
 
         /// <summary>
@@ -82,12 +82,12 @@ namespace CalvaTo.FileParsers.Document.Common
         {
             List<DocumentRow> rows = AnalyzePage(obj);
             List<DocumentImage> images = GetImages(obj);
-            List<IDocumentElement> value = new List<IDocumentElement>();
-            value.AddRange(rows);
-            value.AddRange(images);
+            List<IDocumentElement> elements = new List<IDocumentElement>();
+            elements.AddRange(rows);
+            elements.AddRange(images);
 
             return new DocumentPage(obj.Text,
-                                    value);
+                                    elements);
         }
 
         /// <summary>
@@ -181,28 +181,28 @@ namespace CalvaTo.FileParsers.Document.Common
         /// </summary>
         private static List<DocumentImage> GetImages(Page obj)
         {
-            List<DocumentImage> value = new List<DocumentImage>();
-            foreach (IPdfImage obj2 in obj.GetImages())
+            List<DocumentImage> images = new List<DocumentImage>();
+            foreach (IPdfImage image in obj.GetImages())
             {
-                if (obj2.TryGetPng(out byte[] text))
+                if (image.TryGetPng(out byte[] png))
                 {
-                    value.Add(new DocumentImage(text, obj2.HeightInSamples, obj2.WidthInSamples, CalvaTo.FileParsers.Enums.Format.PNG));
+                    images.Add(new DocumentImage(png, image.HeightInSamples, image.WidthInSamples, CalvaTo.FileParsers.Enums.Format.PNG));
                     continue;
                 }
 
-                if (obj2.TryGetBytesAsMemory(out Memory<byte> bytes))
+                if (image.TryGetBytesAsMemory(out Memory<byte> bytes))
                 {
-                    value.Add(new DocumentImage(bytes.ToArray(), obj2.HeightInSamples, obj2.WidthInSamples, null));
+                    images.Add(new DocumentImage(bytes.ToArray(), image.HeightInSamples, image.WidthInSamples, null));
                 }
                 else
                 {
                     // A raw stream under the DCTDecode filter is a JPEG file.
-                    bool isJpeg = obj2.ImageDictionary.TryGet(NameToken.Filter, out NameToken filter) && filter.Equals(NameToken.DctDecode);
-                    value.Add(new DocumentImage(obj2.RawBytes.ToArray(), obj2.HeightInSamples, obj2.WidthInSamples, isJpeg ? CalvaTo.FileParsers.Enums.Format.JPEG : null));
+                    bool isJpeg = image.ImageDictionary.TryGet(NameToken.Filter, out NameToken filter) && filter.Equals(NameToken.DctDecode);
+                    images.Add(new DocumentImage(image.RawBytes.ToArray(), image.HeightInSamples, image.WidthInSamples, isJpeg ? CalvaTo.FileParsers.Enums.Format.JPEG : null));
                 }
             }
 
-            return value;
+            return images;
         }
     }
 }

@@ -86,7 +86,7 @@ namespace CalvaTo.FileParsers.Document.Formats
             var allRows = new List<DocumentRow>();
             DocumentRow prevRow = null;
             List<DocumentRow> lastRows = null;
-            List<DocumentRow> words = null;
+            List<DocumentRow> heldRows = null;
             DocumentPage lastPage = null;
             DocumentHeaderItem headerItem = null;
             List<(DocumentRow, List<DocumentWord>)> wordsParts = null;
@@ -102,11 +102,11 @@ namespace CalvaTo.FileParsers.Document.Formats
                         if (row.IsAllWordsIsBold == true)
                         {
                             wordsParts = null;
-                            if (words?.Count > 0 && lastHeader != null)
+                            if (heldRows?.Count > 0 && lastHeader != null)
                             {
-                                lastHeader.ChieldElements.AddRange(words);
-                                words.ForEach(r => r.Header = lastHeader);
-                                words = null;
+                                lastHeader.ChieldElements.AddRange(heldRows);
+                                heldRows.ForEach(r => r.Header = lastHeader);
+                                heldRows = null;
                             }
 
                             if (lastRows?.Count > 0)
@@ -138,11 +138,11 @@ namespace CalvaTo.FileParsers.Document.Formats
                             // instead of forming a header of their own.
                             if (row.IsFirstLatterIsUpper != true && (rowsForHeader.Contains(prevRow) || lastRows != null && lastRows.Contains(prevRow)))
                             {
-                                if (words?.Count > 0 && lastHeader != null)
+                                if (heldRows?.Count > 0 && lastHeader != null)
                                 {
-                                    lastHeader.ChieldElements.AddRange(words);
-                                    words.ForEach(r => r.Header = lastHeader);
-                                    words = null;
+                                    lastHeader.ChieldElements.AddRange(heldRows);
+                                    heldRows.ForEach(r => r.Header = lastHeader);
+                                    heldRows = null;
                                 }
 
                                 // The rows of the current page are preferred. The run carried over
@@ -168,11 +168,11 @@ namespace CalvaTo.FileParsers.Document.Formats
                             }
                             else
                             {
-                                if (words?.Count > 0 && lastHeader != null)
+                                if (heldRows?.Count > 0 && lastHeader != null)
                                 {
-                                    lastHeader.ChieldElements.AddRange(words);
-                                    words.ForEach(r => r.Header = lastHeader);
-                                    words = null;
+                                    lastHeader.ChieldElements.AddRange(heldRows);
+                                    heldRows.ForEach(r => r.Header = lastHeader);
+                                    heldRows = null;
                                 }
 
                                 if (lastRows?.Count > 0)
@@ -211,11 +211,11 @@ namespace CalvaTo.FileParsers.Document.Formats
                         }
                         else
                         {
-                            if (words?.Count > 0 && lastHeader != null)
+                            if (heldRows?.Count > 0 && lastHeader != null)
                             {
-                                lastHeader.ChieldElements.AddRange(words);
-                                words.ForEach(r => r.Header = lastHeader);
-                                words = null;
+                                lastHeader.ChieldElements.AddRange(heldRows);
+                                heldRows.ForEach(r => r.Header = lastHeader);
+                                heldRows = null;
                             }
 
                             if (lastRows?.Count > 0)
@@ -246,10 +246,10 @@ namespace CalvaTo.FileParsers.Document.Formats
 
 
                     // Body rows from this page are kept until the next header closes them. Any
-                    // rows still held in words from an earlier page are replaced here.
+                    // rows still held from an earlier page are replaced here.
                     if (allRows.Count > 0)
                     {
-                        words = allRows;
+                        heldRows = allRows;
                         allRows = new List<DocumentRow>();
                     }
                 }
@@ -259,10 +259,10 @@ namespace CalvaTo.FileParsers.Document.Formats
 
             // Trailing body rows go to the last header, before a run still open closes. When no
             // header was ever found, they are attached to nothing.
-            if (words?.Count > 0 && lastHeader != null)
+            if (heldRows?.Count > 0 && lastHeader != null)
             {
-                lastHeader.ChieldElements.AddRange(words);
-                words.ForEach(r => r.Header = lastHeader);
+                lastHeader.ChieldElements.AddRange(heldRows);
+                heldRows.ForEach(r => r.Header = lastHeader);
             }
 
             // Closes a header run that was still open at the end of the document.
@@ -279,18 +279,18 @@ namespace CalvaTo.FileParsers.Document.Formats
         /// Before that, any body rows still pending go to the previous header, so they are not
         /// attached to the new one.
         /// </summary>
-        private static void TryAddHeader(DocumentPage page, List<DocumentHeader> headers, List<DocumentRow> lastRows, List<DocumentHeader> upLevelHeaders, List<DocumentHeader> lastHeaders, ref List<DocumentRow> rowsForHeader, ref DocumentHeader lastHeader)
+        private static void TryAddHeader(DocumentPage page, List<DocumentHeader> headers, List<DocumentRow> headerRows, List<DocumentHeader> upLevelHeaders, List<DocumentHeader> lastHeaders, ref List<DocumentRow> pendingRows, ref DocumentHeader lastHeader)
         {
-            if (rowsForHeader.Count > 0 && lastHeader != null)
+            if (pendingRows.Count > 0 && lastHeader != null)
             {
-                lastHeader.ChieldElements.AddRange(rowsForHeader);
-                var tlastHeader = lastHeader;
-                rowsForHeader.ForEach(r => r.Header = tlastHeader);
-                rowsForHeader = new List<DocumentRow>();
+                lastHeader.ChieldElements.AddRange(pendingRows);
+                var previousHeader = lastHeader;
+                pendingRows.ForEach(r => r.Header = previousHeader);
+                pendingRows = new List<DocumentRow>();
             }
 
             // The list of rows must not be empty, because the last row is read directly.
-            headers.Add(lastHeader = new DocumentHeader(lastRows, lastRows[lastRows.Count - 1].FontSize, lastRows[lastRows.Count - 1].FontName, page));
+            headers.Add(lastHeader = new DocumentHeader(headerRows, headerRows[headerRows.Count - 1].FontSize, headerRows[headerRows.Count - 1].FontName, page));
             page.Headers.Add(lastHeader);
 
             FillHeadersTree(lastHeader, upLevelHeaders, lastHeaders);
