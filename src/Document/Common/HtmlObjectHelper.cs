@@ -250,28 +250,26 @@ namespace CalvaTo.FileParsers.Document.Common
 
         internal static List<IDocumentElement> ExtractFromElement(this HTML obj, IElement element, List<(DocumentHeader, HtmlHeaderType)> lastHeaders)
         {
-            if (element is IHtmlHeadingElement)
+            if (element is IHtmlHeadingElement h)
             {
                 List<IDocumentElement> result = new List<IDocumentElement>();
-                var h = element as IHtmlHeadingElement;
                 var headerType = HtmlHeaderToHeaderType(h.LocalName);
                 double size = HtmlHeaderToFontSize(headerType);
                 obj.Text += h.TextContent;
-                var te = GetDocumentElements(obj, h.TextContent, lastHeaders, null, new TextStyle(size, DefaultFontName, true, false, TextIndexing.Unknown));
-                if (te.Count > 0)
+                var elements = GetDocumentElements(obj, h.TextContent, lastHeaders, null, new TextStyle(size, DefaultFontName, true, false, TextIndexing.Unknown));
+                if (elements.Count > 0)
                 {
                     List<DocumentRow> rows = new List<DocumentRow>();
-                    result.AddRange(te);
+                    result.AddRange(elements);
 
-                    foreach (var item in te)
-                        if (item is DocumentRow)
-                            rows.Add(item as DocumentRow);
+                    foreach (var item in elements)
+                        if (item is DocumentRow row)
+                            rows.Add(row);
                     DocumentHeader header = new DocumentHeader(rows, size, DefaultFontName);
                     obj.Headers.Add(header);
-                    int ht = (int)headerType;
-                    for (int i = 0; i < lastHeaders.Count; --i, i++)
+                    while (lastHeaders.Count > 0)
                     {
-                        if ((int)lastHeaders[i].Item2 < ht)
+                        if (lastHeaders[0].Item2 < headerType)
                             break;
                         lastHeaders.RemoveAt(0);
                     }
@@ -287,9 +285,8 @@ namespace CalvaTo.FileParsers.Document.Common
 
                 return result;
             }
-            else if (element is IHtmlParagraphElement)
+            else if (element is IHtmlParagraphElement p)
             {
-                var p = element as IHtmlParagraphElement;
                 Dictionary<string, HtmlTagInfo> infos = new Dictionary<string, HtmlTagInfo>();
                 if (p.ChildElementCount > 0)
                 {
@@ -300,30 +297,25 @@ namespace CalvaTo.FileParsers.Document.Common
                 }
                 return obj.ExtractDataFromTextTag(p, lastHeaders, infos);
             }
-            else if (element is IHtmlLinkElement)
+            else if (element is IHtmlLinkElement link)
             {
-                var l = element as IHtmlLinkElement;
-                return obj.ExtractDataFromTextTag(l, lastHeaders, null);
+                return obj.ExtractDataFromTextTag(link, lastHeaders, null);
             }
-            else if (element is IHtmlAnchorElement)
+            else if (element is IHtmlAnchorElement a)
             {
-                var a = element as IHtmlAnchorElement;
                 return obj.ExtractDataFromTextTag(a, lastHeaders, null);
             }
-            else if (element is IHtmlTableElement)
+            else if (element is IHtmlTableElement table)
             {
-                var table = element as IHtmlTableElement;
                 DocumentTable tableFinal = GetTable(table);
                 return new List<IDocumentElement>() { tableFinal };
             }
-            else if (element is IHtmlUnorderedListElement)
+            else if (element is IHtmlUnorderedListElement ul)
             {
-                var ul = element as IHtmlUnorderedListElement;
                 return obj.ExtractList(ul, lastHeaders);
             }
-            else if (element is IHtmlOrderedListElement)
+            else if (element is IHtmlOrderedListElement ol)
             {
-                var ol = element as IHtmlOrderedListElement;
                 return obj.ExtractList(ol, lastHeaders);
             }
             else if (element is IHtmlDivElement || element is IHtmlBodyElement)
@@ -337,28 +329,26 @@ namespace CalvaTo.FileParsers.Document.Common
                 }
                 return result;
             }
-            else if (element is IHtmlImageElement)
+            else if (element is IHtmlImageElement imageElement)
             {
-                var i = element as IHtmlImageElement;
-                if (TryGetImageData(i, out var fileData))
+                if (TryGetImageData(imageElement, out var fileData))
                 {
                     var image = new DocumentImage(fileData);
                     return new List<IDocumentElement>() { image };
                 }
-                return obj.ExtractDataFromTextTag(i, lastHeaders, null);
+                return obj.ExtractDataFromTextTag(imageElement, lastHeaders, null);
             }
-            else if (element is IHtmlSpanElement)
+            else if (element is IHtmlSpanElement span)
             {
-                var sp = element as IHtmlSpanElement;
                 Dictionary<string, HtmlTagInfo> infos = new Dictionary<string, HtmlTagInfo>();
-                if (sp.ChildElementCount > 0)
+                if (span.ChildElementCount > 0)
                 {
-                    foreach (var child in sp.Children)
+                    foreach (var child in span.Children)
                     {
-                        child.GetInfo(sp.InnerHtml, infos);
+                        child.GetInfo(span.InnerHtml, infos);
                     }
                 }
-                return obj.ExtractDataFromTextTag(sp, lastHeaders, infos);
+                return obj.ExtractDataFromTextTag(span, lastHeaders, infos);
             }
 
             else
@@ -507,25 +497,24 @@ namespace CalvaTo.FileParsers.Document.Common
             attributes.TryGetValue("type", out string type);
             ElementListType listElementType = GetListElementType(type, element);
             List<DocumentListElement> list = new List<DocumentListElement>();
-            foreach (var elemet in element.Children)
+            foreach (var item in element.Children)
             {
-                if (elemet is IHtmlListItemElement)
+                if (item is IHtmlListItemElement)
                 {
                     Dictionary<string, HtmlTagInfo> infos = new Dictionary<string, HtmlTagInfo>();
-                    if (elemet.ChildElementCount > 0)
+                    if (item.ChildElementCount > 0)
                     {
-                        foreach (var child in elemet.Children)
+                        foreach (var child in item.Children)
                         {
-                            child.GetInfo(elemet.InnerHtml, infos);
+                            child.GetInfo(item.InnerHtml, infos);
                         }
                     }
-                    var i = elemet;
-                    var newElements = obj.ExtractDataFromTextTag(i, lastHeaders, infos);
+                    var newElements = obj.ExtractDataFromTextTag(item, lastHeaders, infos);
                     if (newElements != null && newElements.Count > 0)
                     {
-                        var l = new DocumentListElement();
-                        l.Elements.AddRange(newElements);
-                        list.Add(l);
+                        var listElement = new DocumentListElement();
+                        listElement.Elements.AddRange(newElements);
+                        list.Add(listElement);
                     }
                 }
             }
@@ -544,12 +533,12 @@ namespace CalvaTo.FileParsers.Document.Common
                 return null;
 
             obj.Text += text;
-            var te = GetDocumentElements(obj, element.InnerHtml, lastHeaders, chieldInfos, style);
+            var elements = GetDocumentElements(obj, element.InnerHtml, lastHeaders, chieldInfos, style);
             // Elements of a child tag were already added to the header by the child's own
             // extraction, so they are added once.
-            if (te.Count > 0 && lastHeaders.Count > 0)
-                lastHeaders[0].Item1.ChieldElements.AddRange(te.Where(e => !lastHeaders[0].Item1.ChieldElements.Contains(e)).ToList());
-            return te;
+            if (elements.Count > 0 && lastHeaders.Count > 0)
+                lastHeaders[0].Item1.ChieldElements.AddRange(elements.Where(e => !lastHeaders[0].Item1.ChieldElements.Contains(e)).ToList());
+            return elements;
         }
 
         private static List<IDocumentElement> GetDocumentElements(this HTML obj, string text, List<(DocumentHeader, HtmlHeaderType)> lastHeaders, Dictionary<string, HtmlTagInfo> chieldInfos, TextStyle style = default(TextStyle))
@@ -564,111 +553,103 @@ namespace CalvaTo.FileParsers.Document.Common
                 else
                     texts.Insert(insertedIndex, value);
             }
+            //Берем разделенные тэгами строки для последующих привязкой к ним базового стиля
+            //https://www.w3schools.com/tags/tag_b.asp
+            List<(int, int)> textIndexes = new List<(int, int)>();
+            if (chieldInfos != null)
             {
-                //Берем разделенные тэгами строки для последующих привязкой к ним базового стиля
-                //https://www.w3schools.com/tags/tag_b.asp
-                List<(int, int)> textIndexes = new List<(int, int)>();
-                if (chieldInfos != null)
+                foreach (var chieldInfo in chieldInfos)
                 {
-                    foreach (var chieldInfo in chieldInfos)
+                    var info = chieldInfo.Value;
+                    foreach (var i in info.Elements.Keys)
                     {
-                        var info = chieldInfo.Value;
-                        foreach (var i in info.Elements.Keys)
+                        var len = info.Elements[i].OuterHtml.Length;
+                        bool inIntList = false;
+                        foreach (var item in textIndexes)
                         {
-                            info = chieldInfo.Value;
-                            var len = info.Elements[i].OuterHtml.Length;
-                            bool inIntList = false;
-                            foreach (var item in textIndexes)
+                            if (i >= item.Item1 && i < (item.Item1 + len))
                             {
-                                if (i >= item.Item1 && i < (item.Item1 + len))
-                                {
-                                    inIntList = true;
-                                }
+                                inIntList = true;
                             }
-                            if (!inIntList)
+                        }
+                        if (!inIntList)
+                        {
+                            int offset = 0;
+                            var c = texts.Count;
+                            for (int j = 0; j < c; j++)
                             {
-                                int value = 0;
-                                var c = texts.Count;
-                                for (int j = 0; j < c; j++)
+                                if (offset + texts[j].Length > i)
                                 {
-                                    if (value + texts[j].Length > i)
+                                    string t = texts[j];
+                                    texts.RemoveAt(j);
+                                    int b = 0;
+                                    if (i - offset > 0)
                                     {
-                                        string t = texts[j];
-                                        texts.RemoveAt(j);
-                                        int b = 0;
-                                        if (i - value > 0)
-                                        {
-                                            InsertValue(j + (b++), t.Substring(0, i - value));
-                                        }
-
-                                        InsertValue(j + (b++), chieldInfo.Key);
-
-                                        if ((i + len) < (value + t.Length))
-                                        {
-                                            InsertValue(j + (b++), t.Substring((i + len) - value, (value + t.Length) - (i + len)));
-                                        }
-
-                                        value += t.Length;
-                                        break;
+                                        InsertValue(j + (b++), t.Substring(0, i - offset));
                                     }
-                                    value += texts[j].Length;
+
+                                    InsertValue(j + (b++), chieldInfo.Key);
+
+                                    if ((i + len) < (offset + t.Length))
+                                    {
+                                        InsertValue(j + (b++), t.Substring((i + len) - offset, (offset + t.Length) - (i + len)));
+                                    }
+
+                                    offset += t.Length;
+                                    break;
                                 }
+                                offset += texts[j].Length;
                             }
                         }
                     }
                 }
+            }
 
-                var allText = string.Empty;
-                foreach (var item in texts)
+            var allText = string.Empty;
+            foreach (var item in texts)
+            {
+                var itemStyle = style;
+                var itemText = item;
+                if (chieldInfos != null && chieldInfos.TryGetValue(item, out HtmlTagInfo elementValue))//элемент выделенный тэгом
                 {
-                    var st = style;
-                    var text2 = item;
-                    if (chieldInfos != null && chieldInfos.TryGetValue(item, out HtmlTagInfo elementValue))//элемент выделенный тэгом
+                    var childElement = elementValue.Elements.First().Value;
+                    itemStyle = elementValue.Style + style;
+                    var elements = ExtractFromElement(obj, childElement, lastHeaders);
+                    if (elements?.Count > 0)
                     {
-                        var elem = elementValue.Elements.First().Value;
-                        st = elementValue.Style + style;
-                        var te = ExtractFromElement(obj, elem, lastHeaders);
-                        if (te?.Count > 0)
-                        {
-                            result.AddRange(te);
-                            continue;
-                        }
-                        else
-                            text2 = elementValue.Style == default(TextStyle) ? elem.InnerHtml : elem.TextContent;
+                        result.AddRange(elements);
+                        continue;
                     }
-                    var l = GetWordsSplitedTextByWhiteSpace(text2, st);
-                    foreach (var d in l)
+                    else
+                        itemText = elementValue.Style == default(TextStyle) ? childElement.InnerHtml : childElement.TextContent;
+                }
+                var itemWords = GetWordsSplitedTextByWhiteSpace(itemText, itemStyle);
+                foreach (var word in itemWords)
+                {
+                    var lines = word.Value.Split('\n');
+                    for (int i = 0; i < lines.Length; i++)
                     {
-                        var k = d.Value.Split('\n');
-                        for (int i = 0; i < k.Length; i++)
-                        {
-                            bool content = !string.IsNullOrWhiteSpace(k[i]);
+                        bool content = !string.IsNullOrWhiteSpace(lines[i]);
 
-                            if (i > 0 && words.Count > 0 && (i < k.Length - 1 || content))
-                            {
-                                var row = new DocumentRow(allText, words);
-                                result.Add(row);
-                                row = null;
-                                words = new List<DocumentWord>();
-                                allText = string.Empty;
-                            }
-                            if (content)
-                            {
-                                words.Add(new DocumentWord(k[i], st));
-                                if (allText.Length > 0)
-                                    allText += " ";
-                                allText += k[i];
-                            }
+                        if (i > 0 && words.Count > 0 && (i < lines.Length - 1 || content))
+                        {
+                            result.Add(new DocumentRow(allText, words));
+                            words = new List<DocumentWord>();
+                            allText = string.Empty;
+                        }
+                        if (content)
+                        {
+                            words.Add(new DocumentWord(lines[i], itemStyle));
+                            if (allText.Length > 0)
+                                allText += " ";
+                            allText += lines[i];
                         }
                     }
                 }
-                if (words.Count > 0)
-                {
-                    {
-                        var row = new DocumentRow(allText, words);
-                        result.Add(row);
-                    }
-                }
+            }
+            if (words.Count > 0)
+            {
+                result.Add(new DocumentRow(allText, words));
             }
             return result;
         }
@@ -701,19 +682,19 @@ namespace CalvaTo.FileParsers.Document.Common
             int maxColumnLength = -1;
             bool hasHeaders = false;
             List<List<string>> rows = new List<List<string>>();
-            Dictionary<int, Dictionary<int, CellRange>> rangs = new Dictionary<int, Dictionary<int, CellRange>>();
-            int greateRowIndex = 0;
+            Dictionary<int, Dictionary<int, CellRange>> spans = new Dictionary<int, Dictionary<int, CellRange>>();
+            int rowIndex = 0;
             foreach (var row in tableElement.Rows)
             {
                 List<string> rowText = new List<string>();
-                int greateCellIndex = 0;
+                int cellIndex = 0;
                 foreach (var cell in row.Cells)
                 {
                     // Columns taken by a span from an earlier row are skipped.
-                    while (rangs.TryGetValue(greateRowIndex, out var taken) && taken.ContainsKey(greateCellIndex))
-                        greateCellIndex++;
+                    while (spans.TryGetValue(rowIndex, out var taken) && taken.ContainsKey(cellIndex))
+                        cellIndex++;
                     string text = cell.TextContent.Trim();
-                    if (greateRowIndex == 0 && rowText.Contains(text))
+                    if (rowIndex == 0 && rowText.Contains(text))
                     {
                         hasHeaders = true;
                     }
@@ -723,36 +704,36 @@ namespace CalvaTo.FileParsers.Document.Common
                     {
                         range = new CellRange()
                         {
-                            FromColumn = greateCellIndex,
-                            ToColumn = greateCellIndex,
-                            FromRow = greateRowIndex,
-                            ToRow = greateRowIndex
+                            FromColumn = cellIndex,
+                            ToColumn = cellIndex,
+                            FromRow = rowIndex,
+                            ToRow = rowIndex
                         };
                         if (cell.RowSpan > 1)
                         {
-                            range.FromRow = greateRowIndex;
-                            range.ToRow = greateRowIndex + cell.RowSpan - 1;
+                            range.FromRow = rowIndex;
+                            range.ToRow = rowIndex + cell.RowSpan - 1;
                         }
                         if (cell.ColumnSpan > 1)
                         {
-                            range.FromColumn = greateCellIndex;
-                            range.ToColumn = greateCellIndex + cell.ColumnSpan - 1;
+                            range.FromColumn = cellIndex;
+                            range.ToColumn = cellIndex + cell.ColumnSpan - 1;
                         }
-                        for (int i = greateRowIndex; i < (greateRowIndex + cell.RowSpan); i++)
+                        for (int i = rowIndex; i < (rowIndex + cell.RowSpan); i++)
                         {
-                            if (!rangs.TryGetValue(i, out Dictionary<int, CellRange> ranges))
+                            if (!spans.TryGetValue(i, out Dictionary<int, CellRange> ranges))
                             {
-                                rangs.Add(i, ranges = new Dictionary<int, CellRange>());
+                                spans.Add(i, ranges = new Dictionary<int, CellRange>());
                             }
-                            for (int j = greateCellIndex; j < (greateCellIndex + cell.ColumnSpan); j++)
+                            for (int j = cellIndex; j < (cellIndex + cell.ColumnSpan); j++)
                             {
                                 ranges.Add(j, range);
                             }
                         }
                     }
-                    greateCellIndex += cell.ColumnSpan;
+                    cellIndex += cell.ColumnSpan;
                 }
-                greateRowIndex++;
+                rowIndex++;
                 if (maxColumnLength < rowText.Count)
                     maxColumnLength = rowText.Count;
 
@@ -761,7 +742,7 @@ namespace CalvaTo.FileParsers.Document.Common
             }
 
             var data = new DataTable();
-            List<int> orifinLink = new List<int>();
+            List<int> originLinks = new List<int>();
             bool hasMultiHeaderCells = true;
             for (int i = 0; i < rows.Count; i++)
             {
@@ -783,17 +764,17 @@ namespace CalvaTo.FileParsers.Document.Common
                     else
                     {
                         int clIndex = 0;
-                        List<int> keys = rangs.Keys.ToList();
+                        List<int> keys = spans.Keys.ToList();
                         keys.Sort();
                         foreach (var key in keys)
                         {
-                            var dick = rangs[key];
-                            rangs.Remove(key);
-                            foreach (var item in dick)
+                            var rowSpans = spans[key];
+                            spans.Remove(key);
+                            foreach (var item in rowSpans)
                             {
-                                if (!rangs.TryGetValue(key - 1, out Dictionary<int, CellRange> ranges))
+                                if (!spans.TryGetValue(key - 1, out Dictionary<int, CellRange> ranges))
                                 {
-                                    rangs.Add(key - 1, ranges = new Dictionary<int, CellRange>());
+                                    spans.Add(key - 1, ranges = new Dictionary<int, CellRange>());
                                 }
                                 ranges.Add(item.Key, new CellRange()
                                 {
@@ -813,7 +794,7 @@ namespace CalvaTo.FileParsers.Document.Common
                             else
                             {
                                 data.Columns.Add(r);
-                                orifinLink.Add(data.Columns.Count - 1);
+                                originLinks.Add(data.Columns.Count - 1);
                             }
                         }
                     }
@@ -821,13 +802,13 @@ namespace CalvaTo.FileParsers.Document.Common
                 }
 
                 var len = rows[i].Count;
-                if (rangs.TryGetValue(data.Rows.Count, out Dictionary<int, CellRange> ranges2) && len < maxColumnLength)
+                if (spans.TryGetValue(data.Rows.Count, out Dictionary<int, CellRange> dataRowSpans) && len < maxColumnLength)
                 {
                     List<string> newRow = new List<string>();
-                    int g = 0;
+                    int sourceIndex = 0;
                     for (int j = 0; j < maxColumnLength; j++)
                     {
-                        if (ranges2.TryGetValue(j, out var range))
+                        if (dataRowSpans.TryGetValue(j, out var range))
                         {
                             if (range.FromColumn != j || range.FromRow != data.Rows.Count)
                             {
@@ -835,8 +816,8 @@ namespace CalvaTo.FileParsers.Document.Common
                                 continue;
                             }
                         }
-                        newRow.Add(rows[i][g]);
-                        g++;
+                        newRow.Add(rows[i][sourceIndex]);
+                        sourceIndex++;
                     }
                     if (newRow.Count == maxColumnLength)
                         rows[i] = newRow;
@@ -853,8 +834,8 @@ namespace CalvaTo.FileParsers.Document.Common
             }
 
             DocumentTable table = new DocumentTable(data, hasMultiHeaderCells);
-            table.OriginColumnIndexs.AddRange(orifinLink);
-            foreach (var r in rangs)
+            table.OriginColumnIndexs.AddRange(originLinks);
+            foreach (var r in spans)
             {
                 foreach (var l in r.Value)
                 {
