@@ -26,8 +26,7 @@ namespace CalvaTo.FileParsers.Document.Models
             // list.
             foreach ((DocumentRow row, List<DocumentWord> words) item in ItemInfo)
             {
-                var words = item.words;
-                itemWords.AddRange(words);
+                itemWords.AddRange(item.words);
             }
             return itemWords;
         }

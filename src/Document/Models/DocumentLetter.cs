@@ -92,16 +92,16 @@ namespace CalvaTo.FileParsers.Document.Models
             }
             if (fontNameMap.Count > 0)
             {
-                int maxKey = fontNameMap.Values.Max(l => l.Count);
+                int maxCount = fontNameMap.Values.Max(l => l.Count);
                 // On a tie for the highest count, the first matching entry found in the dictionary
                 // is taken.
-                var pair = fontNameMap.Where(kvp => kvp.Value.Count == maxKey).FirstOrDefault();
+                var pair = fontNameMap.Where(kvp => kvp.Value.Count == maxCount).FirstOrDefault();
                 friquentFontName = pair.Key;
             }
             if (fontSizeMap.Count > 0)
             {
-                int maxKey = fontSizeMap.Values.Max(l => l.Count);
-                var pair = fontSizeMap.Where(kvp => kvp.Value.Count == maxKey).FirstOrDefault();
+                int maxCount = fontSizeMap.Values.Max(l => l.Count);
+                var pair = fontSizeMap.Where(kvp => kvp.Value.Count == maxCount).FirstOrDefault();
                 friquentFontSize = pair.Key;
             }
         }

@@ -27,14 +27,6 @@ namespace CalvaTo.FileParsers.Document.Models
             Rows = new List<DocumentRow>();
             Images = new List<DocumentImage>();
             Tables = new List<DocumentTable>();
-            // Elements is new and empty here, so this loop never runs; Rows, Images and Tables
-            // start empty.
-            if (Elements != null)
-            {
-                foreach (IDocumentElement element in Elements)
-                {
-                }
-            }
             Words = new List<DocumentWord>();
             Headers = new List<DocumentHeader>();
         }

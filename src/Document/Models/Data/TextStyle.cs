@@ -56,15 +56,15 @@ namespace CalvaTo.FileParsers.Document.Models.Data
         /// </summary>
         public static TextStyle operator -(TextStyle a, TextStyle b)
         {
-            TextStyle newClass = new TextStyle();
+            TextStyle result = new TextStyle();
 
-            if (a.FontName != b.FontName) newClass.FontName = a.FontName;
-            if (a.FontSize != b.FontSize) newClass.FontSize = a.FontSize;
-            if (a.IsBold != b.IsBold) newClass.IsBold = a.IsBold;
-            if (a.IsItalic != b.IsItalic) newClass.IsItalic = a.IsItalic;
-            if (a.TextIndexing != b.TextIndexing) newClass.TextIndexing = a.TextIndexing;
+            if (a.FontName != b.FontName) result.FontName = a.FontName;
+            if (a.FontSize != b.FontSize) result.FontSize = a.FontSize;
+            if (a.IsBold != b.IsBold) result.IsBold = a.IsBold;
+            if (a.IsItalic != b.IsItalic) result.IsItalic = a.IsItalic;
+            if (a.TextIndexing != b.TextIndexing) result.TextIndexing = a.TextIndexing;
 
-            return newClass;
+            return result;
         }
 
         /// <summary>
@@ -73,24 +73,24 @@ namespace CalvaTo.FileParsers.Document.Models.Data
         /// </summary>
         public static TextStyle operator +(TextStyle a, TextStyle b)
         {
-            TextStyle newClass = new TextStyle();
+            TextStyle result = new TextStyle();
 
-            if (string.IsNullOrWhiteSpace(a.FontName) && a.FontName != b.FontName) newClass.FontName = b.FontName;
-            else newClass.FontName = a.FontName;
+            if (string.IsNullOrWhiteSpace(a.FontName) && a.FontName != b.FontName) result.FontName = b.FontName;
+            else result.FontName = a.FontName;
 
-            if (a.FontSize == 0 && a.FontSize != b.FontSize) newClass.FontSize = b.FontSize;
-            else newClass.FontSize = a.FontSize;
+            if (a.FontSize == 0 && a.FontSize != b.FontSize) result.FontSize = b.FontSize;
+            else result.FontSize = a.FontSize;
 
-            if (a.IsBold == false && a.IsBold != b.IsBold) newClass.IsBold = b.IsBold;
-            else newClass.IsBold = a.IsBold;
+            if (a.IsBold == false && a.IsBold != b.IsBold) result.IsBold = b.IsBold;
+            else result.IsBold = a.IsBold;
 
-            if (a.IsItalic == false && a.IsItalic != b.IsItalic) newClass.IsItalic = b.IsItalic;
-            else newClass.IsItalic = a.IsItalic;
+            if (a.IsItalic == false && a.IsItalic != b.IsItalic) result.IsItalic = b.IsItalic;
+            else result.IsItalic = a.IsItalic;
 
-            if (a.TextIndexing == TextIndexing.Unknown && a.TextIndexing != b.TextIndexing) newClass.TextIndexing = b.TextIndexing;
-            else newClass.TextIndexing = a.TextIndexing;
+            if (a.TextIndexing == TextIndexing.Unknown && a.TextIndexing != b.TextIndexing) result.TextIndexing = b.TextIndexing;
+            else result.TextIndexing = a.TextIndexing;
 
-            return newClass;
+            return result;
         }
 
         /// <summary>
