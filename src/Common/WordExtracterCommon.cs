@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using System.Text.RegularExpressions;
 
 namespace CalvaTo.FileParsers.Common
@@ -18,18 +17,16 @@ namespace CalvaTo.FileParsers.Common
         public static List<string> ExtractWordsBySymbols(this string text)
         {
             List<string> result = new List<string>();
-            var m = FindSymbolNumberRegex.Matches(text);
+            var matches = FindSymbolNumberRegex.Matches(text);
             int start = 0;
-            foreach (Match match in m.Cast<Match>())
+            foreach (Match match in matches)
             {
-                string word = null;
                 // Whitespace is dropped as a separator.
                 if (string.IsNullOrWhiteSpace(match.Value))
                 {
                     if (match.Index - start != 0)
                     {
-                        word = text.Substring(start, match.Index - start);
-                        result.Add(word);
+                        result.Add(text.Substring(start, match.Index - start));
                     }
 
                     start = match.Index + match.Length;
@@ -38,8 +35,7 @@ namespace CalvaTo.FileParsers.Common
                 {
                     if (match.Index - start != 0)
                     {
-                        word = text.Substring(start, match.Index - start);
-                        result.Add(word);
+                        result.Add(text.Substring(start, match.Index - start));
                     }
                     result.Add(match.Value);
 

@@ -29,11 +29,7 @@ namespace CalvaTo.Units.Methods
                 {
                     if (units.TryGetValue(fromUnitSMID, out var fromUnit) && units.TryGetValue(toUnitSMID, out var toUnit))
                     {
-                        var result = toUnit.GetValueFrom(fromUnit, value);
-                        if (result.HasValue)
-                            return result.Value;
-                        else
-                            return null;
+                        return toUnit.GetValueFrom(fromUnit, value);
                     }
                     else
                         throw new Exception("No equal elements!");

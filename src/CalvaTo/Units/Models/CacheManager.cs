@@ -114,12 +114,12 @@ namespace CalvaTo.Units.Models
                         SMIDs = request_smids,
                     }
                 };
-                var alert = SMCore.Semantics.Methods.Semantics.Get(requestSemantics, server);
+                var response = SMCore.Semantics.Methods.Semantics.Get(requestSemantics, server);
 
-                if (alert.Alert.code == 200)
+                if (response.Alert.code == 200)
                 {
                     // Only Type 0 relations are read as unit conversions.
-                    var sConcepts = alert.Semantics.Where(sConcept => sConcept.Type == 0);
+                    var sConcepts = response.Semantics.Where(sConcept => sConcept.Type == 0);
                     foreach (var sConcept in sConcepts)
                     {
                         Unit unit1 = null;
@@ -131,7 +131,7 @@ namespace CalvaTo.Units.Models
                             unit1 = new Unit() { SMID = sConcept.SMID_A };
                             UnitSMID.Add(sConcept.SMID_A, unit1);
 
-                            if (alert.Names.TryGetValue(sConcept.SMID_A, out string name))
+                            if (response.Names.TryGetValue(sConcept.SMID_A, out string name))
                             {
                                 unit1.Name = name;
                                 if (UnitString.TryGetValue(name, out List<Unit> units))
@@ -145,7 +145,7 @@ namespace CalvaTo.Units.Models
                             unit2 = new Unit() { SMID = sConcept.SMID_B };
                             UnitSMID.Add(sConcept.SMID_B, unit2);
 
-                            if (alert.Names.TryGetValue(sConcept.SMID_B, out string name))
+                            if (response.Names.TryGetValue(sConcept.SMID_B, out string name))
                             {
                                 unit2.Name = name;
                                 if (UnitString.TryGetValue(name, out List<Unit> units))
@@ -183,7 +183,7 @@ namespace CalvaTo.Units.Models
                 }
                 // The service alert is returned even when not 200. In that case nothing is added
                 // to the cache.
-                return alert.Alert;
+                return response.Alert;
             }
             else
                 return Alert.OK("OK", "OK");

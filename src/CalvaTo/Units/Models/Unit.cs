@@ -17,8 +17,7 @@ namespace CalvaTo.Units.Models
 
         public override string ToString()
         {
-            var result = $"{(string.IsNullOrEmpty(Name) ? "" : Name)} [{Lib}:{ID}]";
-            return result;
+            return $"{Name} [{Lib}:{ID}]";
         }
 
         //Метод ищещ кэифициен преобразоавния от одной величины в другую
