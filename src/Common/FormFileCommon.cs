@@ -8,7 +8,7 @@ namespace CalvaTo.FileParsers.Common
     public static class FormFileCommon
     {
         /// <summary>
-        /// Transform IFormFile to FileDate
+        /// Transform IFormFile to FileData
         /// </summary>
         /// <param name="formFile"></param>
         /// <returns></returns>

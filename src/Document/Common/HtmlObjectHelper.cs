@@ -417,14 +417,14 @@ namespace CalvaTo.FileParsers.Document.Common
                         var type = dataString.Substring(0, res.Index).Split('/');
                         if (type.Length == 2 && type[0] == "image")  //image/jpeg;base64...
                         {
-                            var dataType = "imageFile." + type[1];
+                            var fileName = "imageFile." + type[1];
                             dataString = dataString.Substring(res.Index + 1, dataString.Length - res.Index - 1);
                             dataString = dataString.Replace("base64,", "");
                             dataString = dataString.Replace("base64", "");
                             try
                             {
                                 data = Convert.FromBase64String(dataString);
-                                extension = FileTools.FileNameToFileFormat(dataType);
+                                extension = FileTools.FileNameToFileFormat(fileName);
                                 if (extension != null)
                                 {
                                     fileData = new FileData()

@@ -1,7 +1,7 @@
 namespace CalvaTo.FileParsers.Document.Enums
 {
     /// <summary>
-    /// Register of V3.PDFRows
+    /// Register of DocumentRow
     /// </summary>
     public enum RowRegister
     {
